@@ -1,0 +1,28 @@
+namespace Ixlevik.Platform.Logger.Impl
+{
+    public class LogCollector
+    {
+        /// <summary>
+        /// Invoked by name through the method-invocation target, so its name and string parameters
+        /// must stay in step with that target.
+        /// </summary>
+        public static void LogMessage(
+            string i_logger,
+            string i_level,
+            string i_message,
+            string i_date,
+            string i_threadId,
+            string i_threadName,
+            string i_channel)
+        {
+            // Messages for loggers without a registered receiver are dropped.
+            if (!LogConfig.LogMessageReceivers.ContainsKey(i_logger))
+            {
+                return;
+            }
+
+            LogConfig.LogMessageReceivers[i_logger].
+                RaiseLogMessageEvent(i_level, i_message, i_date, i_threadId, i_threadName, i_channel);
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Xml;
+using Ixlevik.RpFramework.Communication;
+
+namespace Ixlevik.RpFramework.Server.Core
+{
+	public class BoolSerializer : ITypeSerializer
+	{
+		
+		public object  GetOrCreateObject( DeserializationContext i_context, XmlElement i_element, Type i_type, object i_oldValue)
+		{
+			return i_oldValue;
+		}
+		
+		public object Deserialize(DeserializationContext i_context, XmlElement i_response, Type i_type, object i_oldValue)
+		{
+			int intValue = XmlConvert.ToInt16(i_response.InnerText);
+			return ( intValue != 0);
+		}
+
+		public object Deserialize(DeserializationContext i_context, XmlFrwElement i_response, Type i_type, object i_oldValue)
+		{
+			int intValue = XmlConvert.ToInt16(i_response.InnerText);
+			return ( intValue != 0);
+		}
+
+		public void Serialize(SerializationContext i_context, XmlTextWriter i_xmlWriter, Object i_value)
+		{
+			i_xmlWriter.WriteString((bool)i_value ? "1": "0");
+		}
+	}
+}
