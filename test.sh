@@ -4,7 +4,7 @@ set -o pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build ProofsAndAlgorithms.slnx -nologo -v q || { echo "0 passed, 1 failed"; exit 1; }
-cd tests/bin/Debug/net48
+cd "${BuildRoot:-tests}/bin/${BuildRoot:+Tests/}Debug/net48"
 mono xunit.console.exe Tests.dll -nologo -noshadow -parallel none "$@" | tee /tmp/xunit.$$.log
 rc=$?
 total=$(grep -oP 'Total: \K[0-9]+' /tmp/xunit.$$.log | tail -1)
