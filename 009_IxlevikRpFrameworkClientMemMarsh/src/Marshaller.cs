@@ -67,16 +67,16 @@ namespace Ixlevik.RpFramework.Client.MemMarshaller
                     var arg = args[i];
                     var type = GetTypeName(arg.Type);
 
-                    if (arg.Direction == eArgumentDirection.IN)
+                    if (arg.Direction == eArgumentDirection.kIn)
                         direction = "in";
-                    else if (arg.Direction == eArgumentDirection.INOUT)
+                    else if (arg.Direction == eArgumentDirection.kInOut)
                         direction = "inout";
                     else
                         direction = "out";
 
                     // OUT arguments carry no value to the server, only their type and direction.
                     object val = null;
-                    if(arg.Direction != eArgumentDirection.OUT)
+                    if(arg.Direction != eArgumentDirection.kOut)
                         val = i_convert.ToServer(arg.Type, arg.Value);
 
                     m_arguments[i] = new SrvArgument(val, type, direction);
@@ -199,7 +199,7 @@ namespace Ixlevik.RpFramework.Client.MemMarshaller
             {
                 // A cancel error id marks the event as cancelled rather than failed, so Error
                 // stays null for it.
-                if (i_response.ErrorId == "Aptixia.Cancel")
+                if (i_response.ErrorId == "Valdelin.Cancel")
                     m_eventCancel = true;
                 else
                     m_error = new RemoteException(i_response.ErrorId, i_response.ErrorMessage, i_response.ErrorStack);
@@ -232,7 +232,7 @@ namespace Ixlevik.RpFramework.Client.MemMarshaller
                             // the server positions.
                             int pos = 0;
                             foreach (Argument arg in req)
-                                if (arg.Direction != eArgumentDirection.IN)
+                                if (arg.Direction != eArgumentDirection.kIn)
                                 {
                                     m_arguments[pos] = m_convert.ToClient(resp[pos], arg);
                                     pos++;

@@ -82,7 +82,7 @@ namespace Ixlevik.RpFramework.Client.XmlMarshaller
 
             foreach (Argument l_argument in m_request.Arguments)
             {
-                if (l_argument.Direction != eArgumentDirection.IN)
+                if (l_argument.Direction != eArgumentDirection.kIn)
                 {
                     // If the reply holds fewer "retval" elements than the request has non-IN
                     // arguments, l_elem becomes null here and this call throws.
@@ -341,8 +341,8 @@ namespace Ixlevik.RpFramework.Client.XmlMarshaller
         public void Prefetch(IRemoteObject i_object, bool i_deep)
         {
             InternalRequest l_request = new InternalRequest(i_object, "_GetManagedDataXml");
-            l_request.AddArg(i_deep, typeof(bool), eArgumentDirection.IN);
-            l_request.AddArg(String.Empty, typeof(string), eArgumentDirection.OUT);
+            l_request.AddArg(i_deep, typeof(bool), eArgumentDirection.kIn);
+            l_request.AddArg(String.Empty, typeof(string), eArgumentDirection.kOut);
 
             this.Send(l_request);
 
@@ -403,7 +403,7 @@ namespace Ixlevik.RpFramework.Client.XmlMarshaller
             string l_queryString = l_strWriter.ToString();
 
             InternalRequest l_request = new InternalRequest(i_changeset.RemoteObject, "_SetManagedDataXml");
-            l_request.AddArg(l_queryString, typeof(string), eArgumentDirection.IN);
+            l_request.AddArg(l_queryString, typeof(string), eArgumentDirection.kIn);
 
             this.Send(l_request);
 
@@ -532,9 +532,9 @@ namespace Ixlevik.RpFramework.Client.XmlMarshaller
                 {
                     string l_direction;
 
-                    if (l_arg.Direction == eArgumentDirection.IN)
+                    if (l_arg.Direction == eArgumentDirection.kIn)
                         l_direction = "in";
-                    else if (l_arg.Direction == eArgumentDirection.INOUT)
+                    else if (l_arg.Direction == eArgumentDirection.kInOut)
                         l_direction = "inout";
                     else
                         l_direction = "out";
@@ -552,7 +552,7 @@ namespace Ixlevik.RpFramework.Client.XmlMarshaller
                                        TypeTranslator.GetTypeName(l_arg.Value.GetType()));
                     }
                     // OUT arguments carry only their direction and type; no value is written.
-                    if (l_arg.Direction != eArgumentDirection.OUT)
+                    if (l_arg.Direction != eArgumentDirection.kOut)
                         l_translator.Write(l_xmlSender, l_arg.Value);
 
                     l_xmlSender.WriteEndElement();
@@ -579,7 +579,7 @@ namespace Ixlevik.RpFramework.Client.XmlMarshaller
                 // taken, so a slow file does not block other senders.
                 foreach (Argument l_argument in i_request.Arguments)
                 {
-                    if (typeof(IRemoteFile).IsAssignableFrom(l_argument.Type) && l_argument.Direction != eArgumentDirection.OUT)
+                    if (typeof(IRemoteFile).IsAssignableFrom(l_argument.Type) && l_argument.Direction != eArgumentDirection.kOut)
                     {
                         IRemoteFile l_file = (IRemoteFile)l_argument.Value;
                         l_file.WaitOne();

@@ -222,7 +222,7 @@ namespace Ixlevik.RpFramework.Server.Core
 						"Srv Fetch data {0}:{1}",
 						GetType().Name, objectId);
 				}
-				XProtocolObjectSkeleton.eSerializationDepth depth = depth1 ? XProtocolObjectSkeleton.eSerializationDepth.kFirstLevel : XProtocolObjectSkeleton.eSerializationDepth.kAll;
+				XProtocolObjectSkeleton.eSerializationDepth depth = depth1 ? XProtocolObjectSkeleton.eSerializationDepth.kPrefetch : XProtocolObjectSkeleton.eSerializationDepth.kDeep;
 				SerializationContext context = new SerializationContext (XmlManagedSerializer.Instance, depth, true);
 				ITypeSerializer serial = XmlManagedSerializer.Instance.GetTypeSerializer (serverObj.GetType ());
 				m_response.WriteStartElement ("retval");

@@ -37,7 +37,7 @@ public class InMemoryXPChannel : XPChannel, ISrvMarshaller
 	{
 		m_name = "In Memory XPChannel " + m_channelId;
 		// Reading the property is done only for its side effect; the value is not used.
-		XPServer dummy = XPServerRemote.Server;
+		XPServerRemote dummy = XPServerRemote.Server;
 	}
 	
 	public IDisposable CreateExecContext()

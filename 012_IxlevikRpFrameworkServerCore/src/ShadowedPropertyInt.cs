@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading;
-using GenericCore;
 
 namespace Ixlevik.RpFramework.Server.Core
 {

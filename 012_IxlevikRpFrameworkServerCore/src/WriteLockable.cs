@@ -117,7 +117,7 @@ namespace Ixlevik.RpFramework.Server.Core
                         {
                             // Asks the holder's client to release; only channel owners can be
                             // asked, others are just waited for.
-                            chan.EmitOneEvent(XPServerRemote.Server.QueryReleaseWriteLockEvent, this, i_writeOwner.LockOwnerId);
+                            chan.EmitOneEvent(XPServerRemote.Server.QueryReleaseWriteLockEvent, new object[] { this, i_writeOwner.LockOwnerId });
                         }
                     }
                 }

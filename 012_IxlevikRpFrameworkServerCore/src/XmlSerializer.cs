@@ -261,7 +261,7 @@ namespace Ixlevik.RpFramework.Server.Core {
                     }
                 }
             }
-            return new MultiValue.MVArray(new MultiValue.MVInt32(0), String.Empty, new MultiValue.MVConfig(MultiValue.MVValueFormat.String, 32));
+            return new MultiValue.MVArray(new MultiValue.MVInt32(0), String.Empty, new MultiValue.MVConfig(MultiValue.MVValueFormat.kString, 32));
         }
 
         public object Deserialize(DeserializationContext i_context, Communication.XmlFrwElement i_element, Type i_type, object i_oldValue)
@@ -279,7 +279,7 @@ namespace Ixlevik.RpFramework.Server.Core {
                 }
             }
             if (result == null)
-                result = new MultiValue.MVArray(new MultiValue.MVInt32(0), String.Empty, new MultiValue.MVConfig(MultiValue.MVValueFormat.String, 32));
+                result = new MultiValue.MVArray(new MultiValue.MVInt32(0), String.Empty, new MultiValue.MVConfig(MultiValue.MVValueFormat.kString, 32));
             return result;
         }
 
@@ -288,7 +288,7 @@ namespace Ixlevik.RpFramework.Server.Core {
             MultiValue.MVValueSequence seq = (MultiValue.MVValueSequence)i_value;
             // String-format sequences write nothing. On reading, an element with no children gives
             // back the default empty string array.
-            if (seq.GetConfig().format != MultiValue.MVValueFormat.String)
+            if (seq.GetConfig().format != MultiValue.MVValueFormat.kString)
                 MultiValue.MVXml.GenerateXml(i_xmlWriter, (MultiValue.MVValueSequence)i_value);
         }
     }

@@ -4,6 +4,7 @@ namespace Ixlevik.RpFramework.Server.Service
     using System.Reflection;
     using Ixlevik.RpFramework.Logging;
     using Ixlevik.RpFramework.Server.Core;
+    using Log = Ixlevik.RpFramework.Logging.Log;
 
     internal class StartUp
     {

@@ -95,7 +95,7 @@ namespace LoginApi
                     // only override default if ValueName exists and is of type int
                     if (value is int)
                     {
-                        SelectedEnvironment = ((int)value <= 0) ? ePortalEnvironment.kProduction : ePortalEnvironment.kQaTest;
+                        SelectedEnvironment = ((int)value <= 0) ? ePortalEnvironment.kProduction : ePortalEnvironment.kTest;
                     }
                 }
             }

@@ -18,6 +18,7 @@ using System.Windows;
 [assembly: ComVisible(false)]
 [assembly: Guid("f359dc4c-094b-40b7-9bd3-40c395d8d2ce")]
 [assembly: NeutralResourcesLanguage("en-US")]
+[assembly: InternalsVisibleTo("Tests")]
 
 // Version information for an assembly consists of the following four values:
 // Major Version

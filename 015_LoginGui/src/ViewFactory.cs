@@ -10,12 +10,9 @@ namespace LoginGui
 {
     internal static class ViewFactory 
     {
-        /// <summary>
-        /// appInfo is not used here, and the window opens with no current control set.
-        /// </summary>
         internal static Window GetMainLoginWindow(ApplicationInfo appInfo)
         {
-            var viewModel = new MainWindowViewModel();
+            var viewModel = new MainWindowViewModel { CurrentControl = GetLoginView(appInfo) };
             return new LoginGui.Views.MainWindow
             {
                 DataContext = viewModel

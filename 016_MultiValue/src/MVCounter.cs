@@ -24,10 +24,10 @@ namespace MultiValue {
 		public MVCounter(MVValue start, MVValue step, ulong stepCount, bool inc, string trafficId, MVConfig config) {
 			// An invalid start or step overrides both fields so every value stays that invalid
 			// value.
-			if (start.GetValueType() != MVValueType.kValidValue) {
+			if (start.GetValueType() != MVValueType.kNormal) {
 				m_start = start;
 				m_step = start;
-			} else if (step.GetValueType() != MVValueType.kValidValue) {
+			} else if (step.GetValueType() != MVValueType.kNormal) {
 				m_start = step;
 				m_step = step;
 			} else {
@@ -57,7 +57,7 @@ namespace MultiValue {
 		public MVValue GetValue(ulong index) {
 			// Index 0, zero step and invalid start all return the start unchanged without
 			// multiplying.
-			if (index == 0 || m_step.IsZero() || m_start.GetValueType() != MVValueType.kValidValue)
+			if (index == 0 || m_step.IsZero() || m_start.GetValueType() != MVValueType.kNormal)
 				return m_start;
 
 			// Multiplication and addition both wrap at the field width, so values past the top
@@ -469,7 +469,7 @@ namespace MultiValue {
 
 		public bool IsConst() {
 			// An invalid start counts as constant because GetValue returns it for every index.
-			return m_stepCount == 1 || m_step.IsZero() || m_start.GetValueType() != MVValueType.kValidValue;
+			return m_stepCount == 1 || m_step.IsZero() || m_start.GetValueType() != MVValueType.kNormal;
 		}
 
 		public bool IsValueAndIdConst() {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using com.miroria.avalanche.datastructures;     // uint128
 
 namespace MultiValue
 {

@@ -162,7 +162,7 @@ namespace MultiValue
 
 		public string Format(MVValueFormat format)
 		{
-			if (format == MVValueFormat.kIP)
+			if (format == MVValueFormat.kIPv4)
 			{
 				// HostToNetworkOrder puts the high byte first in memory, as IPAddress expects, and
 				// the mask stops a negative int sign-extending into a long the constructor

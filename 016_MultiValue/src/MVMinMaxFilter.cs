@@ -283,6 +283,11 @@ namespace MultiValue
             return res;
         }
 
+        public bool BinarySearchValueRange(MVValue searchLow, MVValue searchHigh, UInt64 searchStart, UInt64 searchCount, out UInt64 matchStart, out UInt64 matchCount)
+        {
+            return MVNotOptimized.BinarySearchValueRange(this, searchLow, searchHigh, searchStart, searchCount, out matchStart, out matchCount);
+        }
+
         public MVValueSequence CreateSortedIndexWithDupStatus(UInt64 start, UInt64 count, out MVValueSequence dupStatus)
         {
             MVValueSequence tmp = CreateNoMinMaxSequence(start, count);

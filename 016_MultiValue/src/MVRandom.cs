@@ -870,6 +870,28 @@ namespace MultiValue
 		}
 
 		/// <summary>
+		/// As CreateSortedIndex, with a flag per index that is 1 when its value equals the one before.
+		/// </summary>
+		public MVValueSequence CreateSortedIndexWithDupStatus(ulong start, ulong count, out MVValueSequence dupStatus)
+		{
+			int[] ctrTable = new int[count];
+			for (int i = 0; i < ctrTable.Length; ++i)
+				ctrTable[i] = (int)start + i;
+
+			Array.Sort<int>(ctrTable, StableCompare);
+
+			MVSequenceBuilder sb = new MVSequenceBuilder(new MVConfig(MVValueFormat.kDecimal, 64));
+			MVSequenceBuilder dupStatusBuilder = new MVSequenceBuilder(new MVConfig(MVValueFormat.kDecimal, 32));
+			for (int i = 0; i < ctrTable.Length; ++i) {
+				sb.Add(new MVInt64((ulong)ctrTable[i]), "");
+				bool isDup = i > 0 && GetValue((ulong)ctrTable[i]).Equals(GetValue((ulong)ctrTable[i - 1]));
+				dupStatusBuilder.Add(isDup ? MVInt32.One : MVInt32.Zero, "");
+			}
+			dupStatus = dupStatusBuilder.Get();
+			return sb.Get();
+		}
+
+		/// <summary>
 		/// Do a binary search for the range in a sorted MVValueSequence.
 		/// Returns true if the range contains the search value.
 		/// </summary>

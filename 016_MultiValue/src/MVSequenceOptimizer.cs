@@ -393,7 +393,7 @@ namespace MultiValue
 				// to figure out how to make them joinable; a matching step value is
 				// required to do that.
 
-				if (seqC1.GetStartValue().GetValueType() == MVType.MVInt  &&  seqC2.GetStartValue().GetValueType() == MVType.MVInt) {
+				if (seqC1.GetStartValue().GetValueType() == MVValueType.kNormal  &&  seqC2.GetStartValue().GetValueType() == MVValueType.kNormal) {
 					MVValue newStep = CalcMergableCounterDistance(seqC1, seqC2);
 					
 					if (newStep != null) {

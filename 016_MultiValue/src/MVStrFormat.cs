@@ -525,6 +525,18 @@ namespace MultiValue
       }
     }
 
+    public MVValueSequence CreateSortedIndexWithDupStatus(ulong start, ulong count, out MVValueSequence dupStatus)
+    {
+      MVValueSequence result = CreateSortedIndex(start, count);
+      // All rows are equal, as in a counter with a zero step: each row after the first is a duplicate.
+      new MVCounter(MVInt32.Zero, MVInt32.Zero, count, "", new MVConfig(MVValueFormat.kDecimal, 32)).CreateSortedIndexWithDupStatus(0, count, out dupStatus);
+      return result;
+    }
+    public bool BinarySearchValueRange(MVValue searchLow, MVValue searchHigh, ulong searchStart, ulong searchCount, out ulong matchStart, out ulong matchCount)
+    {
+      return MVNotOptimized.BinarySearchValueRange(this, searchLow, searchHigh, searchStart, searchCount, out matchStart, out matchCount);
+    }
+
     /// <summary>
     ///   <para>Returns a sequence y where y[i] is m(GetId(i)).</para>
     /// </summary>

@@ -35,7 +35,7 @@ namespace MultiValue
         private bool IsArrayable(MVValueSequence seq)
         {
             //Filter pre-screen - determine if this could be an array ...
-            if (seq.GetValue(0).GetValueType() != MVType.MultiValue)
+            if (seq.GetValue(0).GetValueType() != MVValueType.kNormal)
             {
                 return false; //Huge speed up.
             }

@@ -82,8 +82,8 @@ namespace MultiValue
         /// <param name="format">The binary format of the array; only big endian is supported.</param>
         public uint128(byte[] val, MVValueBinaryFormat format)
         {
-            // Only PickList is accepted; any other format throws.
-            if (format != MVValueBinaryFormat.PickList)
+            // Only kBigEndian is accepted; any other format throws.
+            if (format != MVValueBinaryFormat.kBigEndian)
             {
                 throw new Exception("Only big endian supported in MVInt128 ctor");
             }
@@ -273,7 +273,7 @@ namespace MultiValue
         /// <summary>
         /// Converts a long to a BigInteger
         /// </summary>
-        public static explicit operator uint128(ulong a)
+        public static implicit operator uint128(ulong a)
         { return new uint128(a); }
 
         #endregion

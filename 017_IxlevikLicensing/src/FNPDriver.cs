@@ -1,10 +1,7 @@
 using System;
 using System.Text;
 using System.Collections.Generic;
-using Ixlevik.LicensingServerNode;
-using Ixlevik.Licensing.Eventing;
 using System.Linq;
-using Ixlevik.RpFramework.Log;
 
 namespace Ixlevik.Licensing
 {
@@ -252,7 +249,7 @@ namespace Ixlevik.Licensing
                 return n_lockedLicenses;
             }
             int handle = FNP.CreateHandle();
-            List<string> allFeatureNames = FNP.FullFeatureList(handle);
+            HashSet<string> allFeatureNames = FNP.FullFeatureList(handle);
             foreach (var featureName in allFeatureNames)
             {
                 foreach (var pool in FNP.GetConfigs(handle, featureName))
@@ -284,7 +281,7 @@ namespace Ixlevik.Licensing
             Dictionary<string, FeatureInfo> featureUsage = new Dictionary<string, FeatureInfo>();
 
             int handle = FNP.CreateHandle();
-            List<string> allFeatureNames = FNP.FullFeatureList(handle);
+            HashSet<string> allFeatureNames = FNP.FullFeatureList(handle);
             foreach (var featureName in allFeatureNames)
             {
                 FeatureInfo singleFeature = null;

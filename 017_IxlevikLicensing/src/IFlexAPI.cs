@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.InteropServices; // dll support
-using FlexAPI;
+using static Ixlevik.Licensing.FlexAPI;
 using System.Reflection; // manifest resources config file (traceConfigFile)
 
 namespace Ixlevik.Licensing

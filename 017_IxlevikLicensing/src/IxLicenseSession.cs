@@ -4,7 +4,6 @@ using System.Reflection;
 using Ixlevik.LMShared;
 using Ixlevik.RpFramework.Logging;
 using Ixlevik.RpFramework.Server.Core;
-using Ixlevik.RpFramework.Server.ServiceFramework;
 using Ixlevik.Licensing.AWS;
 using System.Threading;
 using System.Net;
@@ -12,6 +11,7 @@ using System.Net.Sockets;
 
 namespace Ixlevik.Licensing
 {
+    using Log = Ixlevik.RpFramework.Logging.Log;
     using HostInfo = IxLicenseSessionSkeleton.RpfHostInfo;
     using SubscriptionRequestInfo = IxLicenseSessionSkeleton.RpfSubscriptionRequestInfo;
     using SubscriptionRequestInfoList = IxLicenseSessionSkeleton.RpfSubscriptionRequestInfoList;

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.ObjectModel;
 using Ixlevik.RpFramework;
 using Ixlevik.RpFramework.Metaschema;
 using Ixlevik.RpFramework.Server.Core;
@@ -28,14 +29,14 @@ namespace Ixlevik.Licensing
 			AddRemoteMethod("Create/in_guid/in_string/in_RpfHostInfo/out_IxLicenseSession", XRemoteMethod.eMethodType.kStatic, Xml_Create_1);
 			AddRemoteMethod("GetVersion/out_string", XRemoteMethod.eMethodType.kStatic, Xml_GetVersion_2);
 			AddRemoteMethod("GetNodeId/out_string", XRemoteMethod.eMethodType.kStatic, Xml_GetNodeId_3);
-			AddRemoteMethod("Ping", XRemoteMethod.eMethodType.kInstance, Xml_Ping_4);
-			AddRemoteMethod("GetFloatingLicenseStats/out_RpfFloatingFeatureInfoList", XRemoteMethod.eMethodType.kInstance, Xml_GetFloatingLicenseStats_5);
-			AddRemoteMethod("GetPerpetualLicenses/in_string/out_RpfPerpetualLicenses", XRemoteMethod.eMethodType.kInstance, Xml_GetPerpetualLicenses_6);
-			AddRemoteMethod("SyncLicenses/in_RpfSubscriptionRequestInfoList/out_RpfSubscriptionResponseInfoList", XRemoteMethod.eMethodType.kInstance, Xml_SyncLicenses_7);
-			AddRemoteMethod("CheckoutCountedLicenses/in_eRequestType/in_RpfSubscriptionRequestInfoList/out_RpfSubscriptionResponse", XRemoteMethod.eMethodType.kInstance, Xml_CheckoutCountedLicenses_8);
-			AddRemoteMethod("CheckinCountedLicenses/in_RpfSubscriptionRequestInfoList/out_RpfSubscriptionResponse", XRemoteMethod.eMethodType.kInstance, Xml_CheckinCountedLicenses_9);
-			AddRemoteMethod("CheckoutSlotLicense/in_RpfSlotRequest/out_RpfSlotResponse", XRemoteMethod.eMethodType.kInstance, Xml_CheckoutSlotLicense_10);
-			AddRemoteMethod("CheckinSlotLicense/in_RpfSlotRequest", XRemoteMethod.eMethodType.kInstance, Xml_CheckinSlotLicense_11);
+			AddRemoteMethod("Ping", XRemoteMethod.eMethodType.kDefault, Xml_Ping_4);
+			AddRemoteMethod("GetFloatingLicenseStats/out_RpfFloatingFeatureInfoList", XRemoteMethod.eMethodType.kDefault, Xml_GetFloatingLicenseStats_5);
+			AddRemoteMethod("GetPerpetualLicenses/in_string/out_RpfPerpetualLicenses", XRemoteMethod.eMethodType.kDefault, Xml_GetPerpetualLicenses_6);
+			AddRemoteMethod("SyncLicenses/in_RpfSubscriptionRequestInfoList/out_RpfSubscriptionResponseInfoList", XRemoteMethod.eMethodType.kDefault, Xml_SyncLicenses_7);
+			AddRemoteMethod("CheckoutCountedLicenses/in_eRequestType/in_RpfSubscriptionRequestInfoList/out_RpfSubscriptionResponse", XRemoteMethod.eMethodType.kDefault, Xml_CheckoutCountedLicenses_8);
+			AddRemoteMethod("CheckinCountedLicenses/in_RpfSubscriptionRequestInfoList/out_RpfSubscriptionResponse", XRemoteMethod.eMethodType.kDefault, Xml_CheckinCountedLicenses_9);
+			AddRemoteMethod("CheckoutSlotLicense/in_RpfSlotRequest/out_RpfSlotResponse", XRemoteMethod.eMethodType.kDefault, Xml_CheckoutSlotLicense_10);
+			AddRemoteMethod("CheckinSlotLicense/in_RpfSlotRequest", XRemoteMethod.eMethodType.kDefault, Xml_CheckinSlotLicense_11);
 			AddRemoteMethod("GetInstalledLicenses/out_RpfLicenseInfoList", XRemoteMethod.eMethodType.kStatic, Xml_GetInstalledLicenses_12);
 			// Must run after the methods are registered and before the schema is built, because
 			// the schema is created from this metadata.

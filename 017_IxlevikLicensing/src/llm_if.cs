@@ -6,20 +6,6 @@ namespace Ixlevik.Licensing
 {
 
     /// <summary>
-    /// Dispose is declared here directly, so callers can release the driver through this interface
-    /// without IDisposable.
-    /// </summary>
-    internal interface ILMApi
-    {
-        void Dispose();
-        LMRequestResponse RequestLicenses(LMRequestInfo request);
-        void SetUserInfo(string host, string user);
-        void ReleaseAll();
-        List<IFeatureInfo> GetNodeLockedFeatures();
-        List<IFeatureInfo> GetFloatingLicenseStats();
-    }
-
-    /// <summary>
     /// Represents the individual feature requested from the License Server
     /// </summary>
     public class LMFeatureRequest

@@ -7,6 +7,7 @@ using Ixlevik.Platform.Logger.Utils;
 using Ixlevik.Platform.Logger.Interfaces;
 
 using NLog;
+using ILogger = Ixlevik.Platform.Logger.Interfaces.ILogger;
 using NLog.Config;
 using NLog.Targets;
 

@@ -3,6 +3,7 @@ using System.Linq;
 using Ixlevik.Platform.Logger.Interfaces;
 using Ixlevik.Platform.Logger.Utils;
 using NLog;
+using ILogger = Ixlevik.Platform.Logger.Interfaces.ILogger;
 using NLog.Config;
 using NLog.Targets;
 using System.IO;
@@ -37,6 +38,7 @@ namespace Ixlevik.Platform.Logger.Impl
         public const string CsvTarget = "asynCsvFileLogger";
         public const string DATE_TIME_FORMAT = "yyyy-MM-dd HH:mm:ss.mmm";
         public const string ParentProcessId = "ParentProcessId";
+        public const string ApplicationLogDirectory = "ApplicationLogDirectory";
 
 
         /// <summary>
@@ -64,6 +66,20 @@ namespace Ixlevik.Platform.Logger.Impl
                 ((ILogger)logger).SetLoggingLevel(i_loggingLevel, true);
             }
 
+        }
+
+        /// <summary>
+        /// The folder of the application's log files; the file target of NLog.config reads it
+        /// through ${gdc:item=ApplicationLogDirectory}, so it holds across configuration loads.
+        /// </summary>
+        public void SetApplicationLogDirectoryPath(string i_path)
+        {
+            GlobalDiagnosticsContext.Set(ApplicationLogDirectory, i_path);
+        }
+
+        public string GetApplicationLogDirectoryPath()
+        {
+            return GlobalDiagnosticsContext.Get(ApplicationLogDirectory);
         }
 
         public ILogChannelsRepository ChannelsRepository

@@ -4,6 +4,7 @@ using System.Linq;
 using Ixlevik.Platform.Logger.Interfaces;
 using Ixlevik.Platform.Logger.Utils;
 using NLog;
+using ILogger = Ixlevik.Platform.Logger.Interfaces.ILogger;
 using NLog.Config;
 using NLog.Targets;
 

@@ -9,6 +9,7 @@ using Ixlevik.Platform.Logger.Interfaces;
 using Ixlevik.Platform.Logger.Utils;
 
 using NLog;
+using ILogger = Ixlevik.Platform.Logger.Interfaces.ILogger;
 using NLog.Config;
 using NLog.Targets;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Ixlevik.RpFramework.Client.Marshaller;
+using Ixlevik.RpFramework.Logging;
 using System.ComponentModel;
 using Ixlevik.RpFramework.Metaschema;
 using Ixlevik.RpFramework.stubs;

@@ -39,7 +39,7 @@ namespace Ixlevik.RpFramework.Client
 
 		public ITransactionContext CreateOrGetTransactionContext(string i_host, Int32 i_port, string i_user, string i_password, string i_name, string i_application)
 		{
-			return CreateOrGetTransactionContext(i_host, i_port, i_user, i_password, i_name, i_application, eLogLevel.lsNone, Console.Out);
+			return CreateOrGetTransactionContext(i_host, i_port, i_user, i_password, i_name, i_application, eLogLevel.kNone, Console.Out);
 		}
 
 		public ITransactionContext CreateOrGetTransactionContext(string i_host, Int32 i_port, string i_user, string i_password, string i_name, string i_application, eLogLevel i_logLevel, TextWriter i_logWriter)

@@ -2,6 +2,7 @@ namespace Ixlevik.RpFramework.stubs
 {
     using System;
     using System.Collections.Generic;
+    using System.Collections.ObjectModel;
     using System.ComponentModel;
     using System.Reflection;
     using System.Xml.Serialization;
@@ -407,10 +408,10 @@ namespace Ixlevik.RpFramework.stubs
             // context, whereas the instance operations use this._Context.
             Request l__request = new Request(typeof(XPServerRemote), "GetClassMetaSchema", i_sync);
             l__request.Callback = i_callBack;
-            l__request.AddArg(i_type, typeof(string), eArgumentDirection.INPUT);
+            l__request.AddArg(i_type, typeof(string), eArgumentDirection.kIn);
             // The argument order here must match the server-side signature, since output values
             // are read back by position.
-            l__request.AddArg(o_metaschema, typeof(string), eArgumentDirection.OUTPUT);
+            l__request.AddArg(o_metaschema, typeof(string), eArgumentDirection.kOut);
             // Every operation queues with false as the second argument; only the event cancels use
             // true.
             i_context.QueueRequest(l__request, false);
@@ -472,7 +473,7 @@ namespace Ixlevik.RpFramework.stubs
         {
             Request l__request = new Request(typeof(XPServerRemote), "GetVersion", i_sync);
             l__request.Callback = i_callBack;
-            l__request.AddArg(o_version, typeof(string), eArgumentDirection.OUTPUT);
+            l__request.AddArg(o_version, typeof(string), eArgumentDirection.kOut);
             i_context.QueueRequest(l__request, false);
         }
         
@@ -519,7 +520,7 @@ namespace Ixlevik.RpFramework.stubs
         {
             Request l__request = new Request(typeof(XPServerRemote), "GetChannelName", i_sync);
             l__request.Callback = i_callBack;
-            l__request.AddArg(o_name, typeof(string), eArgumentDirection.OUTPUT);
+            l__request.AddArg(o_name, typeof(string), eArgumentDirection.kOut);
             i_context.QueueRequest(l__request, false);
         }
         
@@ -563,7 +564,7 @@ namespace Ixlevik.RpFramework.stubs
         {
             Request l__request = new Request(typeof(XPServerRemote), "SetChannelName", i_sync);
             l__request.Callback = i_callBack;
-            l__request.AddArg(i_name, typeof(string), eArgumentDirection.INPUT);
+            l__request.AddArg(i_name, typeof(string), eArgumentDirection.kIn);
             i_context.QueueRequest(l__request, false);
         }
         
@@ -650,12 +651,12 @@ namespace Ixlevik.RpFramework.stubs
             // Passing this rather than the type makes the request target this server object.
             Request l__request = new Request(this, "CreateSession", i_sync);
             l__request.Callback = i_callBack;
-            l__request.AddArg(i_user, typeof(string), eArgumentDirection.INPUT);
-            l__request.AddArg(i_password, typeof(string), eArgumentDirection.INPUT);
-            l__request.AddArg(i_name, typeof(string), eArgumentDirection.INPUT);
-            l__request.AddArg(i_application, typeof(string), eArgumentDirection.INPUT);
+            l__request.AddArg(i_user, typeof(string), eArgumentDirection.kIn);
+            l__request.AddArg(i_password, typeof(string), eArgumentDirection.kIn);
+            l__request.AddArg(i_name, typeof(string), eArgumentDirection.kIn);
+            l__request.AddArg(i_application, typeof(string), eArgumentDirection.kIn);
             // The output slot is typed XPSession; the blocking overload casts slot 0 to that type.
-            l__request.AddArg(o_session, typeof(XPSession), eArgumentDirection.OUTPUT);
+            l__request.AddArg(o_session, typeof(XPSession), eArgumentDirection.kOut);
             l.QueueRequest(l__request, false);
         }
         
@@ -725,7 +726,7 @@ namespace Ixlevik.RpFramework.stubs
             l__request.Callback = i_callBack;
             // The session id is sent as a Guid value. Guid.Empty is passed through unchanged, and
             // nothing here checks it.
-            l__request.AddArg(i_sessionId, typeof(System.Guid), eArgumentDirection.INPUT);
+            l__request.AddArg(i_sessionId, typeof(System.Guid), eArgumentDirection.kIn);
             l.QueueRequest(l__request, false);
         }
         
@@ -767,11 +768,11 @@ namespace Ixlevik.RpFramework.stubs
             ITransactionContext l = this._Context;
             Request l__request = new Request(this, "CreateObject", i_sync);
             l__request.Callback = i_callBack;
-            l__request.AddArg(i_type, typeof(string), eArgumentDirection.INPUT);
-            l__request.AddArg(i_version, typeof(string), eArgumentDirection.INPUT);
+            l__request.AddArg(i_type, typeof(string), eArgumentDirection.kIn);
+            l__request.AddArg(i_version, typeof(string), eArgumentDirection.kIn);
             // The output is typed only as XProtocolObject, so callers must cast the result to the
             // concrete type they asked for.
-            l__request.AddArg(o_obj, typeof(XProtocolObject), eArgumentDirection.OUTPUT);
+            l__request.AddArg(o_obj, typeof(XProtocolObject), eArgumentDirection.kOut);
             l.QueueRequest(l__request, false);
         }
         
@@ -826,7 +827,7 @@ namespace Ixlevik.RpFramework.stubs
             Request l__request = new Request(this, "AddPlugin", i_sync);
             l__request.Callback = i_callBack;
             // The path is sent as given to the server, and the client does not check it.
-            l__request.AddArg(i_assemblyPath, typeof(string), eArgumentDirection.INPUT);
+            l__request.AddArg(i_assemblyPath, typeof(string), eArgumentDirection.kIn);
             l.QueueRequest(l__request, false);
         }
         
@@ -869,7 +870,7 @@ namespace Ixlevik.RpFramework.stubs
             Request l__request = new Request(this, "EnableTrace", i_sync);
             l__request.Callback = i_callBack;
             // The trace id string is passed through unchanged.
-            l__request.AddArg(i_traceId, typeof(string), eArgumentDirection.INPUT);
+            l__request.AddArg(i_traceId, typeof(string), eArgumentDirection.kIn);
             l.QueueRequest(l__request, false);
         }
         
@@ -946,7 +947,7 @@ namespace Ixlevik.RpFramework.stubs
             l__request.Callback = i_callBack;
             // The level is sent as a raw int with no range check here, despite the 0 to 4 noted in
             // the help text.
-            l__request.AddArg(i_level, typeof(int), eArgumentDirection.INPUT);
+            l__request.AddArg(i_level, typeof(int), eArgumentDirection.kIn);
             l.QueueRequest(l__request, false);
         }
         
@@ -990,7 +991,7 @@ namespace Ixlevik.RpFramework.stubs
             l__request.Callback = i_callBack;
             // The same bool turns console output either on or off; there is no separate disable
             // call.
-            l__request.AddArg(i_enable, typeof(bool), eArgumentDirection.INPUT);
+            l__request.AddArg(i_enable, typeof(bool), eArgumentDirection.kIn);
             l.QueueRequest(l__request, false);
         }
         
@@ -1033,9 +1034,9 @@ namespace Ixlevik.RpFramework.stubs
             // sees.
             Request l__request = new Request(typeof(XPServerRemote), "GetObject", i_sync);
             l__request.Callback = i_callBack;
-            l__request.AddArg(i_objectId, typeof(System.Guid), eArgumentDirection.INPUT);
+            l__request.AddArg(i_objectId, typeof(System.Guid), eArgumentDirection.kIn);
             // Slot 0 of the result is the resolved object.
-            l__request.AddArg(o_obj, typeof(XProtocolObject), eArgumentDirection.OUTPUT);
+            l__request.AddArg(o_obj, typeof(XProtocolObject), eArgumentDirection.kOut);
             i_context.QueueRequest(l__request, false);
         }
         
@@ -1085,11 +1086,11 @@ namespace Ixlevik.RpFramework.stubs
         {
             Request l__request = new Request(typeof(XPServerRemote), "GetObject", i_sync);
             l__request.Callback = i_callBack;
-            l__request.AddArg(i_objectId, typeof(System.Guid), eArgumentDirection.INPUT);
+            l__request.AddArg(i_objectId, typeof(System.Guid), eArgumentDirection.kIn);
             // i_throwException goes between the id and the output slot. The position matters
             // because arguments are matched by order.
-            l__request.AddArg(i_throwException, typeof(bool), eArgumentDirection.INPUT);
-            l__request.AddArg(o_obj, typeof(XProtocolObject), eArgumentDirection.OUTPUT);
+            l__request.AddArg(i_throwException, typeof(bool), eArgumentDirection.kIn);
+            l__request.AddArg(o_obj, typeof(XProtocolObject), eArgumentDirection.kOut);
             i_context.QueueRequest(l__request, false);
         }
         
@@ -1146,10 +1147,10 @@ namespace Ixlevik.RpFramework.stubs
         {
             Request l__request = new Request(typeof(XPServerRemote), "ImportXml", i_sync);
             l__request.Callback = i_callBack;
-            l__request.AddArg(i_xml, typeof(string), eArgumentDirection.INPUT);
+            l__request.AddArg(i_xml, typeof(string), eArgumentDirection.kIn);
             // The version string is sent alongside the xml, with no client-side parsing of either.
-            l__request.AddArg(i_version, typeof(string), eArgumentDirection.INPUT);
-            l__request.AddArg(o_obj, typeof(XProtocolObject), eArgumentDirection.OUTPUT);
+            l__request.AddArg(i_version, typeof(string), eArgumentDirection.kIn);
+            l__request.AddArg(o_obj, typeof(XProtocolObject), eArgumentDirection.kOut);
             i_context.QueueRequest(l__request, false);
         }
         
@@ -1206,9 +1207,9 @@ namespace Ixlevik.RpFramework.stubs
             ITransactionContext l = this._Context;
             Request l__request = new Request(this, "GetMessageDescription", i_sync);
             l__request.Callback = i_callBack;
-            l__request.AddArg(i_id, typeof(string), eArgumentDirection.INPUT);
+            l__request.AddArg(i_id, typeof(string), eArgumentDirection.kIn);
             // The output slot is a string and is read back from index 0.
-            l__request.AddArg(o_descr, typeof(string), eArgumentDirection.OUTPUT);
+            l__request.AddArg(o_descr, typeof(string), eArgumentDirection.kOut);
             l.QueueRequest(l__request, false);
         }
         
@@ -1257,7 +1258,7 @@ namespace Ixlevik.RpFramework.stubs
             Request l__request = new Request(this, "GetLoadedPlugins", i_sync);
             l__request.Callback = i_callBack;
             // The list type must match the cast in the blocking overload.
-            l__request.AddArg(o_plugins, typeof(XPServerRemote.PluginInfoList), eArgumentDirection.OUTPUT);
+            l__request.AddArg(o_plugins, typeof(XPServerRemote.PluginInfoList), eArgumentDirection.kOut);
             l.QueueRequest(l__request, false);
         }
         
@@ -1301,7 +1302,7 @@ namespace Ixlevik.RpFramework.stubs
             Request l__request = new Request(this, "EnableEvents", i_sync);
             l__request.Callback = i_callBack;
             // The same flag turns the events on or off.
-            l__request.AddArg(i_enable, typeof(bool), eArgumentDirection.INPUT);
+            l__request.AddArg(i_enable, typeof(bool), eArgumentDirection.kIn);
             l.QueueRequest(l__request, false);
         }
         
@@ -1394,7 +1395,7 @@ namespace Ixlevik.RpFramework.stubs
                         // The placeholder output argument fixes the callback's argument layout:
                         // _LogEventInvoker reads a LogEventArgs from slot 0, so adding, removing
                         // or reordering arguments here must be matched there.
-                        m_LogEventRequest.AddArg(null, typeof(LogEventArgs), eArgumentDirection.OUTPUT);
+                        m_LogEventRequest.AddArg(null, typeof(LogEventArgs), eArgumentDirection.kOut);
                         // The callback is bound before the request is queued below, so no
                         // notification can arrive on a request that has no invoker.
                         m_LogEventRequest.Callback = new ArgumentsCallback(_LogEventInvoker);
@@ -1485,7 +1486,7 @@ namespace Ixlevik.RpFramework.stubs
                         m_InvalidateObjectEventRequest = new Request(this, "InvalidateObjectEvent", false, true, false);
                         // Slot 0 carries a Guid. _InvalidateObjectEventInvoker unboxes it
                         // directly, so this type and that cast must stay in step.
-                        m_InvalidateObjectEventRequest.AddArg(null, typeof(System.Guid), eArgumentDirection.OUTPUT);
+                        m_InvalidateObjectEventRequest.AddArg(null, typeof(System.Guid), eArgumentDirection.kOut);
                         m_InvalidateObjectEventRequest.Callback = new ArgumentsCallback(_InvalidateObjectEventInvoker);
                     }
                 }
@@ -1563,7 +1564,7 @@ namespace Ixlevik.RpFramework.stubs
                         m_ReferenceChangedEventRequest = new Request(this, "ReferenceChangedEvent", false, true, false);
                         // The Guid in slot 0 must match the unboxing in
                         // _ReferenceChangedEventInvoker.
-                        m_ReferenceChangedEventRequest.AddArg(null, typeof(System.Guid), eArgumentDirection.OUTPUT);
+                        m_ReferenceChangedEventRequest.AddArg(null, typeof(System.Guid), eArgumentDirection.kOut);
                         m_ReferenceChangedEventRequest.Callback = new ArgumentsCallback(_ReferenceChangedEventInvoker);
                     }
                 }
@@ -1645,8 +1646,8 @@ namespace Ixlevik.RpFramework.stubs
                         // slot 1 holds the requestor string. _QueryReleaseWriteLockEventInvoker
                         // indexes them in that order, so any reordering must be done in both
                         // places.
-                        m_QueryReleaseWriteLockEventRequest.AddArg(null, typeof(XProtocolObject), eArgumentDirection.OUTPUT);
-                        m_QueryReleaseWriteLockEventRequest.AddArg(null, typeof(string), eArgumentDirection.OUTPUT);
+                        m_QueryReleaseWriteLockEventRequest.AddArg(null, typeof(XProtocolObject), eArgumentDirection.kOut);
+                        m_QueryReleaseWriteLockEventRequest.AddArg(null, typeof(string), eArgumentDirection.kOut);
                         m_QueryReleaseWriteLockEventRequest.Callback = new ArgumentsCallback(_QueryReleaseWriteLockEventInvoker);
                     }
                 }

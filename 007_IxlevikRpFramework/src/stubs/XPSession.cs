@@ -2,6 +2,7 @@ using Ixlevik.RpFramework.Metaschema;
 using Ixlevik.RpFramework.Client;
 using Ixlevik.RpFramework.Client.Marshaller;
 using System;
+using System.Collections.ObjectModel;
 namespace Ixlevik.RpFramework.stubs
 {
     /// <summary>
@@ -94,8 +95,8 @@ namespace Ixlevik.RpFramework.stubs
             request.Callback = i_callBack;
             // Arguments are added in the server signature's order; swapping these two calls would
             // send the key as the data.
-            request.AddArg(i_key, typeof(string), eArgumentDirection.In);
-            request.AddArg(i_data, typeof(string), eArgumentDirection.In);
+            request.AddArg(i_key, typeof(string), eArgumentDirection.kIn);
+            request.AddArg(i_data, typeof(string), eArgumentDirection.kIn);
             // The request is queued rather than sent here; with a null callback, nothing reports
             // completion to the caller.
             context.QueueRequest(request, false);
@@ -145,10 +146,10 @@ namespace Ixlevik.RpFramework.stubs
             ITransactionContext context = this._Context;
             Request request = new Request(this, "GetData", i_sync);
             request.Callback = i_callBack;
-            request.AddArg(i_key, typeof(string), eArgumentDirection.In);
+            request.AddArg(i_key, typeof(string), eArgumentDirection.kIn);
             // The out argument carries the incoming value only as a placeholder; the server fills
             // it and the reply supplies the result.
-            request.AddArg(o_data, typeof(string), eArgumentDirection.Out);
+            request.AddArg(o_data, typeof(string), eArgumentDirection.kOut);
             context.QueueRequest(request, false);
         }
 
@@ -196,7 +197,7 @@ namespace Ixlevik.RpFramework.stubs
             Request request = new Request(this, "AddLicense", i_sync);
             request.Callback = i_callBack;
             // The feature id is sent as given; any check of it happens on the server.
-            request.AddArg(i_featureId, typeof(string), eArgumentDirection.In);
+            request.AddArg(i_featureId, typeof(string), eArgumentDirection.kIn);
             context.QueueRequest(request, false);
         }
 

@@ -2,6 +2,7 @@ using Ixlevik.RpFramework.Metaschema;
 using Ixlevik.RpFramework.Client;
 using Ixlevik.RpFramework.Client.Marshaller;
 using System;
+using System.Collections.ObjectModel;
 namespace Ixlevik.RpFramework.stubs
 {
     /// <summary>

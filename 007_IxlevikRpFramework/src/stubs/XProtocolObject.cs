@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Xml;
 using Ixlevik.RpFramework.Metaschema;
 using Ixlevik.RpFramework.Client;
@@ -69,11 +70,11 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_GetXml", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_depth,         typeof(eSerializationDepth),    eArgumentDirection.kInput);
-            req.AddArg(i_forPersistentStorage, typeof(bool),            eArgumentDirection.kInput);
+            req.AddArg(i_depth,         typeof(eSerializationDepth),    eArgumentDirection.kIn);
+            req.AddArg(i_forPersistentStorage, typeof(bool),            eArgumentDirection.kIn);
             // The output slot is sent with whatever value the caller passed. The real result
             // reaches the callback, not this parameter.
-            req.AddArg(o_xml,           typeof(string),                 eArgumentDirection.kOutput);
+            req.AddArg(o_xml,           typeof(string),                 eArgumentDirection.kOut);
             // The second QueueRequest argument is false here, as for most requests. The
             // managed-data, instantiation, list-member, file-transfer, lock and dispose requests
             // pass true instead.
@@ -140,9 +141,9 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_GetXmlFile", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_depth,         typeof(eSerializationDepth),    eArgumentDirection.kInput);
-            req.AddArg(i_forPersistentStorage, typeof(bool),            eArgumentDirection.kInput);
-            req.AddArg(o_xml,           typeof(RemoteFile),             eArgumentDirection.kOutput);
+            req.AddArg(i_depth,         typeof(eSerializationDepth),    eArgumentDirection.kIn);
+            req.AddArg(i_forPersistentStorage, typeof(bool),            eArgumentDirection.kIn);
+            req.AddArg(o_xml,           typeof(RemoteFile),             eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -201,8 +202,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_SetXml", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_xml,           typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_copy,          typeof(bool),                   eArgumentDirection.kInput);
+            req.AddArg(i_xml,           typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_copy,          typeof(bool),                   eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -251,8 +252,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_SetXmlFile", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_xml,           typeof(RemoteFile),             eArgumentDirection.kInput);
-            req.AddArg(i_copy,          typeof(bool),                   eArgumentDirection.kInput);
+            req.AddArg(i_xml,           typeof(RemoteFile),             eArgumentDirection.kIn);
+            req.AddArg(i_copy,          typeof(bool),                   eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -300,11 +301,11 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_SetXmlEx", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_xml,           typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_copy,          typeof(bool),                   eArgumentDirection.kInput);
+            req.AddArg(i_xml,           typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_copy,          typeof(bool),                   eArgumentDirection.kIn);
             // The mapping list is an output. Any list the caller passes is not filled in place by
             // this stub.
-            req.AddArg(o_mapping,       typeof(IDMappingList),          eArgumentDirection.kOutput);
+            req.AddArg(o_mapping,       typeof(IDMappingList),          eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -361,9 +362,9 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_SetXmlFileEx", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_xml,           typeof(RemoteFile),             eArgumentDirection.kInput);
-            req.AddArg(i_copy,          typeof(bool),                   eArgumentDirection.kInput);
-            req.AddArg(o_mapping,       typeof(IDMappingList),          eArgumentDirection.kOutput);
+            req.AddArg(i_xml,           typeof(RemoteFile),             eArgumentDirection.kIn);
+            req.AddArg(i_copy,          typeof(bool),                   eArgumentDirection.kIn);
+            req.AddArg(o_mapping,       typeof(IDMappingList),          eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -420,7 +421,7 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_LoadConfig", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_savedConfig,   typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_savedConfig,   typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -464,7 +465,7 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_LoadConfigFile", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_savedConfig,   typeof(RemoteFile),             eArgumentDirection.kInput);
+            req.AddArg(i_savedConfig,   typeof(RemoteFile),             eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -509,8 +510,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_SaveConfig", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_excludeList,   typeof(StringList),             eArgumentDirection.kInput);
-            req.AddArg(o_xml,           typeof(string),                 eArgumentDirection.kOutput);
+            req.AddArg(i_excludeList,   typeof(StringList),             eArgumentDirection.kIn);
+            req.AddArg(o_xml,           typeof(string),                 eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -558,8 +559,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_SaveConfigFile", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_excludeList,   typeof(StringList),             eArgumentDirection.kInput);
-            req.AddArg(o_xml,           typeof(RemoteFile),             eArgumentDirection.kOutput);
+            req.AddArg(i_excludeList,   typeof(StringList),             eArgumentDirection.kIn);
+            req.AddArg(o_xml,           typeof(RemoteFile),             eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -648,8 +649,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_GetManagedDataXml", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_isDeep,        typeof(bool),                   eArgumentDirection.kInput);
-            req.AddArg(o_xml,           typeof(string),                 eArgumentDirection.kOutput);
+            req.AddArg(i_isDeep,        typeof(bool),                   eArgumentDirection.kIn);
+            req.AddArg(o_xml,           typeof(string),                 eArgumentDirection.kOut);
             // Passes true to QueueRequest, like the other internal managed-data requests.
             context.QueueRequest(req,true);
         }
@@ -700,7 +701,7 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_SetManagedDataXml", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_xml,           typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_xml,           typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,true);
         }
 
@@ -742,9 +743,9 @@ namespace Ixlevik.RpFramework.stubs
         private static void _GetInstantiationXml(string i_typeName, string i_Version, string o_xml, ArgumentsCallback i_callBack ,bool i_sync, ITransactionContext i_context) {
             var req = new Request(typeof(XProtocolObject), "_GetInstantiationXml", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_typeName,      typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_Version,       typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(o_xml,           typeof(string),                 eArgumentDirection.kOutput);
+            req.AddArg(i_typeName,      typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_Version,       typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(o_xml,           typeof(string),                 eArgumentDirection.kOut);
             // Uses the passed-in context. A null i_context fails here, before anything is sent.
             i_context.QueueRequest(req,true);
         }
@@ -805,11 +806,11 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_AppendListMember", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_listName,      typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_objecType,     typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_Version,       typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_clientObjectId, typeof(Guid),                  eArgumentDirection.kInput);
-            req.AddArg(i_xml,           typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_listName,      typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_objecType,     typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_Version,       typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_clientObjectId, typeof(Guid),                  eArgumentDirection.kIn);
+            req.AddArg(i_xml,           typeof(string),                 eArgumentDirection.kIn);
             // Passes true, as do the other list-member requests.
             context.QueueRequest(req,true);
         }
@@ -877,8 +878,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_DeleteListMember", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_listName,      typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_id,            typeof(Guid),                   eArgumentDirection.kInput);
+            req.AddArg(i_listName,      typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_id,            typeof(Guid),                   eArgumentDirection.kIn);
             context.QueueRequest(req,true);
         }
 
@@ -926,9 +927,9 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PrefetchListMembers", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_listName,      typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_idList,        typeof(ObjectIdList),           eArgumentDirection.kInput);
-            req.AddArg(o_xmlList,       typeof(XmlList),                eArgumentDirection.kOutput);
+            req.AddArg(i_listName,      typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_idList,        typeof(ObjectIdList),           eArgumentDirection.kIn);
+            req.AddArg(o_xmlList,       typeof(XmlList),                eArgumentDirection.kOut);
             context.QueueRequest(req,true);
         }
 
@@ -983,7 +984,7 @@ namespace Ixlevik.RpFramework.stubs
         private static void _GetClassVersionList(ClassVersionList o_versionList, ArgumentsCallback i_callBack ,bool i_sync, ITransactionContext i_context) {
             var req = new Request(typeof(XProtocolObject), "_GetClassVersionList", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(o_versionList,   typeof(ClassVersionList),       eArgumentDirection.kOutput);
+            req.AddArg(o_versionList,   typeof(ClassVersionList),       eArgumentDirection.kOut);
             i_context.QueueRequest(req,false);
         }
 
@@ -1028,7 +1029,7 @@ namespace Ixlevik.RpFramework.stubs
         private static void GetLiveObjectCount(long o_count, ArgumentsCallback i_callBack ,bool i_sync, ITransactionContext i_context) {
             var req = new Request(typeof(XProtocolObject), "GetLiveObjectCount", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(o_count,         typeof(long),                   eArgumentDirection.kOutput);
+            req.AddArg(o_count,         typeof(long),                   eArgumentDirection.kOut);
             i_context.QueueRequest(req,false);
         }
 
@@ -1075,7 +1076,7 @@ namespace Ixlevik.RpFramework.stubs
         private static void GetLiveObjects(XProtocolObjectList o_objList, ArgumentsCallback i_callBack ,bool i_sync, ITransactionContext i_context) {
             var req = new Request(typeof(XProtocolObject), "GetLiveObjects", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(o_objList,       typeof(XProtocolObjectList),    eArgumentDirection.kOutput);
+            req.AddArg(o_objList,       typeof(XProtocolObjectList),    eArgumentDirection.kOut);
             i_context.QueueRequest(req,false);
         }
 
@@ -1121,7 +1122,7 @@ namespace Ixlevik.RpFramework.stubs
         private static void GetRegisteredObjectCount(long o_count, ArgumentsCallback i_callBack ,bool i_sync, ITransactionContext i_context) {
             var req = new Request(typeof(XProtocolObject), "GetRegisteredObjectCount", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(o_count,         typeof(long),                   eArgumentDirection.kOutput);
+            req.AddArg(o_count,         typeof(long),                   eArgumentDirection.kOut);
             i_context.QueueRequest(req,false);
         }
 
@@ -1180,7 +1181,7 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_Validate", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_mode,          typeof(eValidateMode),          eArgumentDirection.kInput);
+            req.AddArg(i_mode,          typeof(eValidateMode),          eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -1223,7 +1224,7 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "GetReferrers", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(o_referrerList,  typeof(ReferrerInfoList),       eArgumentDirection.kOutput);
+            req.AddArg(o_referrerList,  typeof(ReferrerInfoList),       eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -1267,8 +1268,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "GetReferrers", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(o_referrerList,  typeof(ReferrerInfoList),       eArgumentDirection.kOutput);
-            req.AddArg(i_includeWeak,   typeof(bool),                   eArgumentDirection.kInput);
+            req.AddArg(o_referrerList,  typeof(ReferrerInfoList),       eArgumentDirection.kOut);
+            req.AddArg(i_includeWeak,   typeof(bool),                   eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -1320,10 +1321,10 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "GetAncestor", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_type,          typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_type,          typeof(string),                 eArgumentDirection.kIn);
             // The ancestor is declared as XProtocolObject, so the reply yields a proxy object
             // rather than an id.
-            req.AddArg(o_ancestor,      typeof(XProtocolObject),        eArgumentDirection.kOutput);
+            req.AddArg(o_ancestor,      typeof(XProtocolObject),        eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -1373,9 +1374,9 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "GetAncestor", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_type,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_includeWeakRefs, typeof(bool),                 eArgumentDirection.kInput);
-            req.AddArg(o_ancestor,      typeof(XProtocolObject),        eArgumentDirection.kOutput);
+            req.AddArg(i_type,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_includeWeakRefs, typeof(bool),                 eArgumentDirection.kIn);
+            req.AddArg(o_ancestor,      typeof(XProtocolObject),        eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -1431,9 +1432,9 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "GetParent", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_type,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_includeWeakRefs, typeof(bool),                 eArgumentDirection.kInput);
-            req.AddArg(o_ancestor,      typeof(XProtocolObject),        eArgumentDirection.kOutput);
+            req.AddArg(i_type,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_includeWeakRefs, typeof(bool),                 eArgumentDirection.kIn);
+            req.AddArg(o_ancestor,      typeof(XProtocolObject),        eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -1488,8 +1489,8 @@ namespace Ixlevik.RpFramework.stubs
         private static void _CreateFileTransferContext(string i_source, long o_id, ArgumentsCallback i_callBack ,bool i_sync, ITransactionContext i_context) {
             var req = new Request(typeof(XProtocolObject), "_CreateFileTransferContext", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_source,        typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(o_id,            typeof(long),                   eArgumentDirection.kOutput);
+            req.AddArg(i_source,        typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(o_id,            typeof(long),                   eArgumentDirection.kOut);
             i_context.QueueRequest(req,true);
         }
 
@@ -1542,9 +1543,9 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_WriteFileBlock", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_id,            typeof(long),                   eArgumentDirection.kInput);
+            req.AddArg(i_id,            typeof(long),                   eArgumentDirection.kIn);
             // The byte array is sent whole. Block size is set by the caller.
-            req.AddArg(i_data,          typeof(byte[]),                 eArgumentDirection.kInput);
+            req.AddArg(i_data,          typeof(byte[]),                 eArgumentDirection.kIn);
             context.QueueRequest(req,true);
         }
 
@@ -1592,10 +1593,10 @@ namespace Ixlevik.RpFramework.stubs
         private static void _ReadFileBlock(long i_id, int i_maxBytes, string o_source, byte[] o_data, ArgumentsCallback i_callBack ,bool i_sync, ITransactionContext i_context) {
             var req = new Request(typeof(XProtocolObject), "_ReadFileBlock", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_id,            typeof(long),                   eArgumentDirection.kInput);
-            req.AddArg(i_maxBytes,      typeof(int),                    eArgumentDirection.kInput);
-            req.AddArg(o_source,        typeof(string),                 eArgumentDirection.kOutput);
-            req.AddArg(o_data,          typeof(byte[]),                 eArgumentDirection.kOutput);
+            req.AddArg(i_id,            typeof(long),                   eArgumentDirection.kIn);
+            req.AddArg(i_maxBytes,      typeof(int),                    eArgumentDirection.kIn);
+            req.AddArg(o_source,        typeof(string),                 eArgumentDirection.kOut);
+            req.AddArg(o_data,          typeof(byte[]),                 eArgumentDirection.kOut);
             i_context.QueueRequest(req,true);
         }
 
@@ -1660,7 +1661,7 @@ namespace Ixlevik.RpFramework.stubs
         private static void _CloseFileTransferContext(long i_id, ArgumentsCallback i_callBack ,bool i_sync, ITransactionContext i_context) {
             var req = new Request(typeof(XProtocolObject), "_CloseFileTransferContext", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_id,            typeof(long),                   eArgumentDirection.kInput);
+            req.AddArg(i_id,            typeof(long),                   eArgumentDirection.kIn);
             i_context.QueueRequest(req,true);
         }
 
@@ -1704,7 +1705,7 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_WriteLock", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_timeout,       typeof(int),                    eArgumentDirection.kInput);
+            req.AddArg(i_timeout,       typeof(int),                    eArgumentDirection.kIn);
             context.QueueRequest(req,true);
         }
 
@@ -1747,7 +1748,7 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_GetThisId", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(o_id,            typeof(Guid),                   eArgumentDirection.kOutput);
+            req.AddArg(o_id,            typeof(Guid),                   eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -1788,8 +1789,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_GetPropertyObjectId", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(o_id,            typeof(Guid),                   eArgumentDirection.kOutput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(o_id,            typeof(Guid),                   eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -1838,9 +1839,9 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_GetPropertyObjectIdAndType", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(o_id,            typeof(Guid),                   eArgumentDirection.kOutput);
-            req.AddArg(o_type,          typeof(string),                 eArgumentDirection.kOutput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(o_id,            typeof(Guid),                   eArgumentDirection.kOut);
+            req.AddArg(o_type,          typeof(string),                 eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -1896,9 +1897,9 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyNodeInstantiate", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_type,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(o_id,            typeof(Guid),                   eArgumentDirection.kOutput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_type,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(o_id,            typeof(Guid),                   eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -1954,9 +1955,9 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyNodeBind", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_id,            typeof(Guid),                   eArgumentDirection.kInput);
-            req.AddArg(o_type,          typeof(string),                 eArgumentDirection.kOutput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_id,            typeof(Guid),                   eArgumentDirection.kIn);
+            req.AddArg(o_type,          typeof(string),                 eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -2012,9 +2013,9 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyNodeCharacterizationData", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(o_type,          typeof(string),                 eArgumentDirection.kOutput);
-            req.AddArg(o_id,            typeof(Guid),                   eArgumentDirection.kOutput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(o_type,          typeof(string),                 eArgumentDirection.kOut);
+            req.AddArg(o_id,            typeof(Guid),                   eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -2068,7 +2069,7 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyNodeListEmpty", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -2110,8 +2111,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyNodeListSize", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(o_size,          typeof(int),                    eArgumentDirection.kOutput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(o_size,          typeof(int),                    eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -2160,8 +2161,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyNodeListDelete", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -2206,7 +2207,7 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyNodeListPopHead", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -2245,7 +2246,7 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyNodeListPopTail", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -2288,8 +2289,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyNodeListAddHead", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_type,          typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_type,          typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -2334,8 +2335,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyNodeListAddTail", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_type,          typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_type,          typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -2383,10 +2384,10 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyNodeListGet", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kInput);
-            req.AddArg(o_type,          typeof(string),                 eArgumentDirection.kOutput);
-            req.AddArg(o_id,            typeof(string),                 eArgumentDirection.kOutput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kIn);
+            req.AddArg(o_type,          typeof(string),                 eArgumentDirection.kOut);
+            req.AddArg(o_id,            typeof(string),                 eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -2449,8 +2450,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyIntSet", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_value,         typeof(long),                   eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_value,         typeof(long),                   eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -2495,8 +2496,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyIntGet", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(o_value,         typeof(long),                   eArgumentDirection.kOutput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(o_value,         typeof(long),                   eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -2546,8 +2547,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyEnumSet", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_value,         typeof(long),                   eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_value,         typeof(long),                   eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -2592,8 +2593,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyEnumGet", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(o_value,         typeof(long),                   eArgumentDirection.kOutput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(o_value,         typeof(long),                   eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -2644,8 +2645,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyDoubleSet", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_value,         typeof(double),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_value,         typeof(double),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -2690,8 +2691,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyDoubleGet", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(o_value,         typeof(double),                 eArgumentDirection.kOutput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(o_value,         typeof(double),                 eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -2740,8 +2741,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyStringSet", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_value,         typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_value,         typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -2786,8 +2787,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyStringGet", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(o_value,         typeof(string),                 eArgumentDirection.kOutput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(o_value,         typeof(string),                 eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -2836,8 +2837,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyBooleanSet", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_value,         typeof(bool),                   eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_value,         typeof(bool),                   eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -2882,8 +2883,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyBooleanGet", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(o_value,         typeof(bool),                   eArgumentDirection.kOutput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(o_value,         typeof(bool),                   eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -2932,7 +2933,7 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyIntListEmpty", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -2971,8 +2972,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyIntListSize", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(o_size,          typeof(int),                    eArgumentDirection.kOutput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(o_size,          typeof(int),                    eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -3021,9 +3022,9 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyIntListGet", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kInput);
-            req.AddArg(o_value,         typeof(long),                   eArgumentDirection.kOutput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kIn);
+            req.AddArg(o_value,         typeof(long),                   eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -3078,9 +3079,9 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyIntListSet", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kInput);
-            req.AddArg(i_value,         typeof(long),                   eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kIn);
+            req.AddArg(i_value,         typeof(long),                   eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -3131,8 +3132,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyIntListDelete", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -3180,8 +3181,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyIntListAddHead", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_value,         typeof(long),                   eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_value,         typeof(long),                   eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -3226,8 +3227,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyIntListAddTail", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_value,         typeof(long),                   eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_value,         typeof(long),                   eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -3276,7 +3277,7 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyIntListPopHead", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -3315,7 +3316,7 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyIntListPopTail", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -3357,7 +3358,7 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyDoubleListEmpty", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -3396,8 +3397,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyDoubleListSize", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(o_size,          typeof(int),                    eArgumentDirection.kOutput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(o_size,          typeof(int),                    eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -3443,9 +3444,9 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyDoubleListGet", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kInput);
-            req.AddArg(o_value,         typeof(double),                 eArgumentDirection.kOutput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kIn);
+            req.AddArg(o_value,         typeof(double),                 eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -3500,9 +3501,9 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyDoubleListSet", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kInput);
-            req.AddArg(i_value,         typeof(double),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kIn);
+            req.AddArg(i_value,         typeof(double),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -3553,8 +3554,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyDoubleListDelete", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -3599,8 +3600,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyDoubleListAddHead", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_value,         typeof(double),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_value,         typeof(double),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -3648,8 +3649,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyDoubleListAddTail", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_value,         typeof(double),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_value,         typeof(double),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -3697,7 +3698,7 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyDoubleListPopHead", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -3736,7 +3737,7 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyDoubleListPopTail", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -3778,7 +3779,7 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyStringListEmpty", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -3817,8 +3818,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyStringListSize", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(o_size,          typeof(int),                    eArgumentDirection.kOutput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(o_size,          typeof(int),                    eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -3867,9 +3868,9 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyStringListGet", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kInput);
-            req.AddArg(o_value,         typeof(string),                 eArgumentDirection.kOutput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kIn);
+            req.AddArg(o_value,         typeof(string),                 eArgumentDirection.kOut);
             context.QueueRequest(req,false);
         }
 
@@ -3921,9 +3922,9 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyStringListSet", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kInput);
-            req.AddArg(i_value,         typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kIn);
+            req.AddArg(i_value,         typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -3974,8 +3975,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyStringListDelete", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_index,         typeof(int),                    eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -4020,8 +4021,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyStringListAddHead", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_value,         typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_value,         typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -4066,8 +4067,8 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyStringListAddTail", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
-            req.AddArg(i_value,         typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
+            req.AddArg(i_value,         typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -4115,7 +4116,7 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyStringListPopHead", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 
@@ -4154,7 +4155,7 @@ namespace Ixlevik.RpFramework.stubs
             var context = _Context;
             var req = new Request(this, "_PropertyStringListPopTail", i_sync);
             req.Callback = i_callBack;
-            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kInput);
+            req.AddArg(i_name,          typeof(string),                 eArgumentDirection.kIn);
             context.QueueRequest(req,false);
         }
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
-using Ixlevik.RpFramework.Metaschema.Codec;
 
 namespace Ixlevik.RpFramework.Logging
 {

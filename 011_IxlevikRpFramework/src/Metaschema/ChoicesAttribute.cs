@@ -5,7 +5,6 @@ namespace Ixlevik.RpFramework.Metaschema
     using System.Globalization;
     using System.Linq;
     using Ixlevik.RpFramework.Logging;
-    using Ixlevik.RpFramework.Metaschema.Codec;
 
     /// <summary>
     /// Restricts a property to a list of choices. When restricted, a value that is not the same as

@@ -2,7 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Reflection;
+using System.Xml;
 using MultiValue;
 
 namespace Ixlevik.RpFramework.Metaschema
@@ -251,7 +253,39 @@ namespace Ixlevik.RpFramework.Metaschema
 
         public bool ServerInstantiate { get { return false; } }
         public int Version { get { return 1; } }
-        public string MetaSchema { get { return String.Empty; } }
+        /// <summary>
+        /// The XML definition of the class sent by GetClassMetaSchema: the node type, its base and
+        /// version, and the name and schema type of each property that is serialized
+        /// (SerializableProperty), with the node type of sub-nodes.
+        /// </summary>
+        public string MetaSchema
+        {
+            get
+            {
+                StringWriter text = new StringWriter();
+                using (XmlTextWriter writer = new XmlTextWriter(text))
+                {
+                    writer.WriteStartElement("metaschema");
+                    writer.WriteAttributeString("type", NodeType);
+                    writer.WriteAttributeString("base", BaseType);
+                    writer.WriteAttributeString("version", Version.ToString());
+                    foreach (string name in m_metadataMap.Keys)
+                    {
+                        if (m_metadataMap[name].GetAttribute(typeof(SerializableProperty)) == null)
+                            continue;
+                        Schema schema = FindProperty(name);
+                        writer.WriteStartElement("property");
+                        writer.WriteAttributeString("name", name);
+                        writer.WriteAttributeString("type", schema.SchemaType.ToString());
+                        if (schema is SchemaSubnode)
+                            writer.WriteAttributeString("nodeType", ((SchemaSubnode)schema).NodeType);
+                        writer.WriteEndElement();
+                    }
+                    writer.WriteEndElement();
+                }
+                return text.ToString();
+            }
+        }
         public SchemaNode BaseSchema { get { return null; } }
     }
 

@@ -189,7 +189,7 @@ namespace Ixlevik.RpFramework.Metaschema
                 return GetMinMaxIfOutOfRange(limit.GetInnerSequence(), limit.GetStart(), limit.GetCount(), out min, out max);
             }
 
-            seq.GetMinMaxValue(start, count, ref min, ref max);
+            seq.GetMinMaxValue(start, count, out min, out max);
 
             if (MinValue is MVValue && min.LessThan((MVValue)MinValue))
                 return false;

@@ -133,9 +133,16 @@ namespace LoginApi.Utils
 			PostRequest.ContentLength = bytes.Length;
 
 			// Write the request to the body of the HTTP request
-			using (Stream requestStream = PostRequest.GetRequestStream())
+			try
 			{
-				requestStream.Write(bytes, 0, bytes.Length);
+				using (Stream requestStream = PostRequest.GetRequestStream())
+				{
+					requestStream.Write(bytes, 0, bytes.Length);
+				}
+			}
+			catch (WebException webException)
+			{
+				HandleWebException(webException);
 			}
 			return requestSentHandler(PostRequest);
 		}

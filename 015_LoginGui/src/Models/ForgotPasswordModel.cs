@@ -1,4 +1,3 @@
-using LoginGui.Extensions;
 using LoginApi.Interfaces;
 
 namespace LoginGui.Models

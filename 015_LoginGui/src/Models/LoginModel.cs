@@ -1,6 +1,5 @@
 using System.Security;
 
-using LoginGui.Extensions;
 using LoginApi.Interfaces;
 
 namespace LoginGui.Models

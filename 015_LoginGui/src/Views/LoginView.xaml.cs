@@ -20,5 +20,13 @@ namespace LoginGui.Views
             var control = sender as Control;
             control?.Focus();
         }
+
+        private void OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is ViewModels.LoginViewModel viewModel)
+            {
+                viewModel.Password = PasswordTextBox.Password;
+            }
+        }
     }
 }

@@ -1,4 +1,3 @@
-using Common.XmlTools;
 using System;
 
 namespace MultiValue.XmlInternals

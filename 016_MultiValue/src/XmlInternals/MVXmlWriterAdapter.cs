@@ -1,5 +1,4 @@
 using System.Xml;
-using Common.XmlTools;
 
 namespace MultiValue.XmlInternals
 {

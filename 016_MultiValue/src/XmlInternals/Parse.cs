@@ -1247,6 +1247,9 @@ namespace MultiValue.XmlInternals
 					case "float":
 						format = MVValueFormat.kFloat;
 						break;
+					case "floatEng":
+						format = MVValueFormat.kFloatEng;
+						break;
 					case "ipv4":
 						format = MVValueFormat.kIPv4;
 						break;
@@ -1832,7 +1835,7 @@ namespace MultiValue.XmlInternals
 
 					// A nested multiValue supplies the candidate values. A later one replaces an
 					// earlier one.
-					if (child.GetTagName() == "multiValue")
+					else if (child.GetTagName() == "multiValue")
 						values = Parse.ParseMultiValue(child);
 				}
 

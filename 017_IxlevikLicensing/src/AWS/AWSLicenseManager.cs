@@ -516,8 +516,8 @@ namespace Ixlevik.Licensing.AWS
                 if (String.IsNullOrEmpty(email))
                 {
                     var response = m_awsClient.PostAssetLookup(new AwsAssetLookupData() { id = license.ActivationCode });
-                    if (response != null)
-                        email = response.ownerEmail;
+                    if (response != null && response.assets.Count > 0)
+                        email = response.assets[0].ownerEmail;
                 }
                 if (!String.IsNullOrEmpty(email))
                     vs.owner = email;

@@ -2,7 +2,7 @@ namespace Ixlevik.Licensing.AWS
 {
     using System;
     using System.Collections.Generic;
-    using InstalledLicensesReader;
+    using static InstalledLicensesReader;
 
     /// <summary>
     /// Registration payload; the constructor fills in the type, the local machine name and the

@@ -3,7 +3,7 @@ namespace Ixlevik.Licensing.AWS
     using System;
     using System.IO;
     using System.Web.Script.Serialization;
-    using InstalledLicensesReader;
+    using static InstalledLicensesReader;
 
     /// <summary>
     /// Rereads the JSON only when the file's write time is later than the last read, and otherwise

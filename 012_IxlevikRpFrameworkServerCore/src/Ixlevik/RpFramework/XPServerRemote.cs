@@ -17,7 +17,7 @@ namespace Ixlevik.RpFramework
 
 		static XPServerRemote()
 		{
-            using (ExecContext ctx = new ExecContext(null))
+            using (ExecContext ctx = new ExecContext((XPSession)null))
 			{
                 XPServerRemote.ServerSession = new XPSession("internal", "internal", "RPF");                        
                 XPServerRemote.ms_server = new XPServerRemote();                
@@ -197,7 +197,7 @@ namespace Ixlevik.RpFramework
             args.message = i_args.Message;
             args.stackTrace = i_args.StackTrace;
 
-            LogEvent(args);
+            LogEvent.Invoke(args);
         }
 
         internal void FireReferenceChangedEvent
@@ -212,7 +212,7 @@ namespace Ixlevik.RpFramework
             XPChannel[] chs = XPChannel.GetChannels();
             foreach (XPChannel ch in chs)
             {
-                if (ch.IsEventRegirstered(XPServerRemote.ReferenceChangedEvent) == true)
+                if (ch.IsEventRegirstered(XPServerRemote.Server.ReferenceChangedEvent) == true)
                 {
                     if (Log.TraceEnabled("TRACE_REFS"))
                     {
@@ -225,7 +225,7 @@ namespace Ixlevik.RpFramework
                             Log.Trace("TRACE_REFS", "Del Reference {0}.{1}->{2}.{3} (channel {4})", referer.GetType().Name, property, obj.GetType().Name, obj.objectId, ch.Name);
                         }
                     }
-                    ch.EmitOneEvent(XPServerRemote.ReferenceChangedEvent, eventArgs);
+                    ch.EmitOneEvent(XPServerRemote.Server.ReferenceChangedEvent, eventArgs);
                 }
             }
         }

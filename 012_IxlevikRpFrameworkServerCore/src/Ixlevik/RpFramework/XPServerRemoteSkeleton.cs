@@ -2,6 +2,7 @@ using System;
 using Ixlevik.RpFramework.Metaschema;
 using Ixlevik.RpFramework.Server.Core;
 using System.Collections;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 
 namespace Ixlevik.RpFramework 

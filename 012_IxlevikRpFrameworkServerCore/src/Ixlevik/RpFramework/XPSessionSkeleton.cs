@@ -1,6 +1,7 @@
 using System;
 using System.Xml.Schema;
 using System.Collections;
+using System.Collections.ObjectModel;
 using Ixlevik.RpFramework.Server.Core;
 using Ixlevik.RpFramework.Metaschema;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.ObjectModel;
 
 using Ixlevik.RpFramework.Server.Marshaller;
 using Ixlevik.RpFramework.Metaschema;

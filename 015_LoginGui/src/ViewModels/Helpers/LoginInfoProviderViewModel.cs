@@ -2,7 +2,7 @@ using System.Linq;
 using System.Windows;
 using LoginGui.Interfaces;
 using LoginApi.Interfaces;
-using LoginApi.Exceptions;
+using LoginApi.DataStructures;
 
 namespace LoginGui.ViewModels.Helpers
 {

@@ -14,9 +14,9 @@ namespace LoginGui.ViewModels.Helpers
             {
                 switch (LoginApi.EnvironmentSelection.Instance.SelectedEnvironment)
                 {
-                    case LoginApi.ePortalEnvironment.eTest:
+                    case LoginApi.ePortalEnvironment.kTest:
                         return Properties.Resources.LinkUri_Test_ChangePassword;
-                    case LoginApi.ePortalEnvironment.ePrduction:
+                    case LoginApi.ePortalEnvironment.kProduction:
                     // Any environment other than test, including values added later, falls through
                     // to the production link.
                     default:
@@ -31,9 +31,9 @@ namespace LoginGui.ViewModels.Helpers
             {
                 switch (LoginApi.EnvironmentSelection.Instance.SelectedEnvironment)
                 {
-                    case LoginApi.ePortalEnvironment.eTest:
+                    case LoginApi.ePortalEnvironment.kTest:
                         return Properties.Resources.LinkUri_Test_CreateAccount;
-                    case LoginApi.ePortalEnvironment.ePrduction:
+                    case LoginApi.ePortalEnvironment.kProduction:
                     // Like the other links, anything that is not test gets the production address.
                     default:
                         return Properties.Resources.LinkUri_Production_CreateAccount;
@@ -47,9 +47,9 @@ namespace LoginGui.ViewModels.Helpers
             {
                 switch (LoginApi.EnvironmentSelection.Instance.SelectedEnvironment)
                 {
-                    case LoginApi.ePortalEnvironment.eTest:
+                    case LoginApi.ePortalEnvironment.kTest:
                         return Properties.Resources.LinkUri_Test_ForgotPassword;
-                    case LoginApi.ePortalEnvironment.ePrduction:
+                    case LoginApi.ePortalEnvironment.kProduction:
                     default:
                         return Properties.Resources.LinkUri_Production_ForgotPassword;
                 }
@@ -64,9 +64,9 @@ namespace LoginGui.ViewModels.Helpers
                 // production link.
                 switch (LoginApi.EnvironmentSelection.Instance.SelectedEnvironment)
                 {
-                    case LoginApi.ePortalEnvironment.eTest:
+                    case LoginApi.ePortalEnvironment.kTest:
                         return Properties.Resources.LinkUri_Test_Token;
-                    case LoginApi.ePortalEnvironment.ePrduction:
+                    case LoginApi.ePortalEnvironment.kProduction:
                     default:
                         return Properties.Resources.LinkUri_Production_Token;
                 }

@@ -28,14 +28,14 @@ namespace LoginGui.Views.Helpers
         return;
       }
 
+      textBlock.Inlines.Clear();
       var format = e.NewValue as string;
-      // Null or blank input returns early and leaves the previous inlines in place.
+      // Null or blank input leaves the text block empty.
       if (string.IsNullOrWhiteSpace(format))
       {
         return;
       }
 
-      textBlock.Inlines.Clear();
       // The capture group makes Split keep each matched address, so pieces alternate text, link,
       // text; even indexes are plain text.
       var regX = new Regex(@"(https://[^\s]+)", RegexOptions.IgnoreCase);
