@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Ixlevik.PelleNor.ClientProxy;
-using Ixlevik.PelleNor.GUI.Properties;
 using Ixlevik.PelleNor.Interfaces;
 using System.Threading;
 
@@ -47,7 +46,7 @@ namespace Ixlevik.PelleNor.GUI
         /// param must match func's parameters in count and type; DynamicInvoke wraps anything func
         /// throws in a TargetInvocationException.
         /// </summary>
-        public void AddTask(Delegate func, object[] param)
+        public void AddTask(Delegate func, params object[] param)
         {
             _taskFactory.StartNew<object>((obj) => func.DynamicInvoke(param), _cancellationTokenSource.Token);
         }

@@ -38,6 +38,8 @@ namespace Ixlevik.RpFramework.Server.Core
             }
             lock (m_liveObjects.SyncRoot)
             {
+                if (ReferenceEquals(GetObject(i_oldId), i_object))
+                    m_liveObjects.Remove(i_oldId);
                 // Only an entry that is missing, dead, or this very object is removed, so a
                 // different live object already registered under the new id is not dropped.
                 // RegisterObject below still overwrites that key.

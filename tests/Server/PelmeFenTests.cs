@@ -45,11 +45,13 @@ namespace Tests.Server
             blocker.Start();
             try
             {
-                int expected = nextFreePort(taken + 1);
                 using (PelmeFen server = new PelmeFen("-debug"))
                 {
-                    Assert.Equal(expected, server.WaitReady());
-                    using (RawClient client = new RawClient(expected))
+                    int port = server.WaitReady();
+                    // Other programs may hold ports too: every port it skipped must be taken.
+                    Assert.True(port > taken);
+                    Assert.Equal(port, nextFreePort(taken + 1, port));
+                    using (RawClient client = new RawClient(port))
                         client.Invoke(RawClient.ServerAddress, RawClient.ServerType, "Ping");
                 }
             }
@@ -76,9 +78,10 @@ namespace Tests.Server
             }
         }
 
-        private static int nextFreePort(int i_from)
+        /// <summary>The first port from i_from that can be listened on, or i_to when none before it can.</summary>
+        private static int nextFreePort(int i_from, int i_to = int.MaxValue)
         {
-            for (int port = i_from; ; port++)
+            for (int port = i_from; port < i_to; port++)
             {
                 try
                 {
@@ -91,10 +94,14 @@ namespace Tests.Server
                 {
                 }
             }
+            return i_to;
         }
     }
 
-    /// <summary>One PelmeFen started with -debug -load of a file that is no assembly and of a plug-in.</summary>
+    /// <summary>
+    /// One PelmeFen started with -debug -load of a file that is no assembly, of an assembly that is
+    /// no RPF plug-in (it does not reference the server core) and of a plug-in.
+    /// </summary>
     public sealed class PelmeFenFixture : IDisposable
     {
         internal readonly PelmeFen Server;
@@ -108,7 +115,8 @@ namespace Tests.Server
             PluginPath = PelmeFen.CompilePlugin(folder);
             string bad = Path.Combine(folder, "Broken.dll");
             File.WriteAllText(bad, "not an assembly");
-            Server = new PelmeFen("-debug -load \"" + bad + ";" + PluginPath + "\"");
+            string other = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "xunit.abstractions.dll");
+            Server = new PelmeFen("-debug -load \"" + bad + ";" + other + ";" + PluginPath + "\"");
             Port = Server.WaitReady();
         }
 
@@ -133,10 +141,11 @@ namespace Tests.Server
         }
 
         [Fact]
-        public void ALoadedPluginAnswersACallAndAFailingFileIsSkipped()
+        public void ALoadedPluginAnswersACallAndOtherFilesAreSkipped()
         {
             // The broken file is logged as an error before the server gets ready.
-            m_fixture.Server.WaitFor("ERROR .*");
+            string output = m_fixture.Server.Output;
+            Assert.InRange(output.IndexOf("ERROR "), 0, output.IndexOf("Ready on port"));
             using (RawClient client = new RawClient(m_fixture.Port))
             {
                 string id = client.Invoke(Srv, SrvType, "CreateObject",
@@ -146,6 +155,7 @@ namespace Tests.Server
                 XmlElement plugins = client.Call(Srv, SrvType, "GetLoadedPlugins", RawClient.Out("Ixlevik.RpFramework.XPServerRemote+PluginInfoList"));
                 Assert.Contains(m_fixture.PluginPath, plugins.InnerXml);
                 Assert.DoesNotContain("Broken.dll", plugins.InnerXml);
+                Assert.DoesNotContain("xunit.abstractions", plugins.InnerXml);
             }
         }
 
@@ -195,15 +205,17 @@ namespace Tests.Server
                 Assert.Contains("REMOTE_CALLS", traced.InnerXml);
 
                 client.Invoke(Srv, SrvType, "ClearTracingTags");
-                // With the tags cleared, the next event is the error of the unknown method, not a trace.
+                // With the tags cleared, GetVersion is not traced; the error of the unknown method is
+                // still logged and sent.
+                client.Invoke(Srv, SrvType, "GetVersion", RawClient.Out("string"));
                 XmlElement failure = client.Call(Srv, SrvType, "NoSuchMethod");
                 Assert.Equal("Valdelin.XProtocol.NoMatchingMethod", failure.SelectSingleNode("ixlevik-status/id").InnerText);
                 XmlElement logged;
                 do
                 {
                     logged = client.Next(logEvents, "event-preliminary-resp");
-                } while (logged.InnerXml.Contains("ClearTracingTags"));
-                Assert.Contains("NoMatchingMethod", logged.InnerXml);
+                    Assert.DoesNotContain("GetVersion", logged.InnerXml);
+                } while (!logged.InnerXml.Contains("NoMatchingMethod"));
                 client.Invoke(Srv, SrvType, "SetTraceLevel", RawClient.In("int32", "4"));
             }
         }
@@ -224,7 +236,7 @@ namespace Tests.Server
 
                 XmlDocument xml = new XmlDocument();
                 xml.LoadXml(client.Invoke(echo, EchoType, "_GetXml", RawClient.In("Ixlevik.RpFramework.XProtocolObject+eSerializationDepth", "2"),
-                    RawClient.In("bool", "false"), RawClient.Out("string"))[0]);
+                    RawClient.In("bool", "0"), RawClient.Out("string"))[0]);
                 Assert.Equal(id, ((XmlElement)xml.SelectSingleNode("rpf/" + EchoType)).GetAttribute("objectid"));
                 Assert.Equal("hello ", xml.SelectSingleNode("rpf/" + EchoType + "/Text").InnerText);
 

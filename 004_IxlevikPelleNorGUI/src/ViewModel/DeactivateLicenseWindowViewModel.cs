@@ -1,5 +1,3 @@
-using Ixlevik.PelleNor.GUI.ViewModel.Utilities;
-using Ixlevik.PelleNor.Host.ClientProxy.Interfaces;
 using Ixlevik.PelleNor.Interfaces;
 using System;
 using System.Collections.Generic;

@@ -129,7 +129,7 @@ namespace Ixlevik.PelleNor.GUI.ViewModel
             Logger.WriteLine("Setting Data Collection Status to '{0}'", newStatus);
             ClientProxy.Instance.SetCloudCentralStatus(_licServer, new ProxySettings()
             {
-                Enabled = newStatus ? eProxySettingType.UserDefined : eProxySettingType.None,
+                Enabled = newStatus ? eProxySettingType.kUserDefined : eProxySettingType.kNoProxy,
                 UserDefined = new UserDefinedProxySetting() { Port = "", Server = "" }
             });
         }
@@ -315,7 +315,7 @@ namespace Ixlevik.PelleNor.GUI.ViewModel
 
             CanEditProxySettings = false;
 
-            if (proxySettingsResponse.Settings.Enabled == eProxySettingType.None)
+            if (proxySettingsResponse.Settings.Enabled == eProxySettingType.kNoProxy)
             {
                 NoProxySelected          = true;
                 // NoProxySelected is set first and UserDefinedProxySelected second. The second
@@ -365,7 +365,7 @@ namespace Ixlevik.PelleNor.GUI.ViewModel
             
             // Because this assignment goes through the SendDiagnostics setter, a value that
             // differs from the cached one is written back to the server.
-            if (cloudCentralStatus.Settings.Enabled == eProxySettingType.None)
+            if (cloudCentralStatus.Settings.Enabled == eProxySettingType.kNoProxy)
                 SendDiagnostics = false;
             else
                 SendDiagnostics = true;
@@ -391,7 +391,7 @@ namespace Ixlevik.PelleNor.GUI.ViewModel
             StatsServer = statsServerSettingsResponse.Settings.UserDefined.Server;
             CanEditStatsServerSettings = false;
 
-            if (statsServerSettingsResponse.Settings.Enabled == eProxySettingType.None)
+            if (statsServerSettingsResponse.Settings.Enabled == eProxySettingType.kNoProxy)
             {
                NoStatsServerSelected          = true;
                UserDefinedStatsServerSelected = false;
@@ -897,7 +897,7 @@ namespace Ixlevik.PelleNor.GUI.ViewModel
 
                 ClientProxy.Instance.SetCloudCentralStatus(SelectedServer, new ProxySettings()
                 {
-                    Enabled = _sendDiagnostics ? eProxySettingType.UserDefined : eProxySettingType.None,
+                    Enabled = _sendDiagnostics ? eProxySettingType.kUserDefined : eProxySettingType.kNoProxy,
                     UserDefined = new UserDefinedProxySetting() {Port = "", Server = ""}
                 });
 
@@ -994,7 +994,7 @@ namespace Ixlevik.PelleNor.GUI.ViewModel
             // For example, FR_DIAG_DESCRIPTION is 66 characters long, so 24 dots follow its line.
             this.AppendLogText(new String('.', LOG_LINE_LENGTH - IXIACTIVATION_SERVICE_DESCRIPTION.Length));
 
-            ixlevikActivationServiceResponse = ClientProxy.Instance.DiagnoseServer(this._licServer, eDiagnoseOption.eActivationDaemon);
+            ixlevikActivationServiceResponse = ClientProxy.Instance.DiagnoseServer(this._licServer, eDiagnoseOption.kActivationService);
             if (ixlevikActivationServiceResponse.Status == false)
             {
                 issuesFound = true;
@@ -1017,7 +1017,7 @@ namespace Ixlevik.PelleNor.GUI.ViewModel
                     this.AppendLogText(string.Format(NODED_DIAG_DESCRIPTION, ++stepNo));
                     this.AppendLogText(new String('.', LOG_LINE_LENGTH - NODED_DIAG_DESCRIPTION.Length));
 
-                    ixlevikActivationServiceResponse = ClientProxy.Instance.DiagnoseServer(this._licServer, eDiagnoseOption.eOldActivationDaemon);
+                    ixlevikActivationServiceResponse = ClientProxy.Instance.DiagnoseServer(this._licServer, eDiagnoseOption.kNoded);
                     if (ixlevikActivationServiceResponse.Status == true)
                     {
                         this.AppendLogText(DIAG_OK);
@@ -1034,7 +1034,7 @@ namespace Ixlevik.PelleNor.GUI.ViewModel
                 this.AppendLogText(string.Format(FR_DIAG_DESCRIPTION, ++stepNo));
                 this.AppendLogText(new String('.', LOG_LINE_LENGTH - FR_DIAG_DESCRIPTION.Length));
 
-                ixlevikActivationServiceResponse = ClientProxy.Instance.DiagnoseServer(this._licServer, eDiagnoseOption.eFR);
+                ixlevikActivationServiceResponse = ClientProxy.Instance.DiagnoseServer(this._licServer, eDiagnoseOption.kFRConnection);
                 if (ixlevikActivationServiceResponse.Status == true)
                 {
                     this.AppendLogText(DIAG_OK);
@@ -1258,8 +1258,8 @@ namespace Ixlevik.PelleNor.GUI.ViewModel
             ClientProxy.Instance.SetProxySettings(_licServer, new ProxySettings()
             {
                 Enabled = this.NoProxySelected ?
-                            eProxySettingType.None :
-                            eProxySettingType.UserDefined,
+                            eProxySettingType.kNoProxy :
+                            eProxySettingType.kUserDefined,
                UserDefined = new UserDefinedProxySetting()
                {
                    Port   = this.ProxyPort,
@@ -1292,8 +1292,8 @@ namespace Ixlevik.PelleNor.GUI.ViewModel
             ClientProxy.Instance.SetLicenseStatsServerSettings(_licServer, new ProxySettings()
             {
                 Enabled = this.NoStatsServerSelected ?
-                            eProxySettingType.None :
-                            eProxySettingType.UserDefined,
+                            eProxySettingType.kNoProxy :
+                            eProxySettingType.kUserDefined,
                 UserDefined = new UserDefinedProxySetting()
                 {
                     Server = this.StatsServer

@@ -1,8 +1,5 @@
 using System.Windows;
 
-using Ixlevik.PelleNor.GUI.ViewControl;
-using Ixlevik.PelleNor.GUI.Proxy;
-using Ixlevik.PelleNor.GUI.Proxy.Info;
 
 using Ixlevik.PelleNor.Interfaces;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ixlevik.PelleNor.Interfaces;
-using Ixlevik.PelleNor.Host.ClientProxy.Interfaces;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using System.ComponentModel;

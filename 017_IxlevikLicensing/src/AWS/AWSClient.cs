@@ -35,14 +35,36 @@ namespace Ixlevik.Licensing.AWS
             return response == null ? 0 : response.epoch;
         }
 
+        /// <summary>
+        /// The owner e-mail of each activation code looked up is kept in the settings.
+        /// </summary>
         public AwsAssetLookupResponse PostAssetLookup(AwsAssetLookupData data)
         {
-            return Send<AwsAssetLookupResponse>("POST", m_applicationSettings.AssetLookupGateway, data);
+            AwsAssetLookupResponse response = Send<AwsAssetLookupResponse>("POST", m_applicationSettings.AssetLookupGateway, data);
+            if (response != null)
+            {
+                foreach (AwsAssetLookupResponseData asset in response.assets)
+                {
+                    if (!string.IsNullOrEmpty(asset.id) && !string.IsNullOrEmpty(asset.ownerEmail))
+                    {
+                        m_settings.AddActivationCode(asset.id, asset.ownerEmail);
+                    }
+                }
+            }
+            return response;
         }
 
+        /// <summary>
+        /// On success the e-mails sent count as registered with the asset.
+        /// </summary>
         public AwsAssetRegistrationResponse PostAssetRegistration(AwsAssetRegistration data)
         {
-            return Send<AwsAssetRegistrationResponse>("POST", m_applicationSettings.AwsAssetsGateway, data);
+            AwsAssetRegistrationResponse response = Send<AwsAssetRegistrationResponse>("POST", m_applicationSettings.AwsAssetsGateway, data);
+            if (response != null)
+            {
+                m_settings.AddAssetRegisteredEmails(data.ownerEmails);
+            }
+            return response;
         }
 
         /// <summary>

@@ -428,7 +428,7 @@ namespace Ixlevik.Licensing.AWS
                                 failedCount = fixedHostAndList[index].deniedCount;
                             }
 
-                            if (countInstalled > 0)
+                            if (countInstalled > 0 || failedCount > 0)
                             {
                                 var licenseStat = data.GetFloatingStatByUserAndPartNumber(mostRestrictedLicenShips[i].PartNumber, fixedHostAndList[index].user);
                                 if (licenseStat == null)
@@ -452,10 +452,7 @@ namespace Ixlevik.Licensing.AWS
                     }
                     else
                     {
-                        // The lookup uses "unknown" while new entries use "unknown: " plus the
-                        // feature name, so this lookup finds an existing entry only if one has
-                        // exactly that part number.
-                        var floatingStat = data.GetFloatingStatByUserAndPartNumber("unknown", fixedHostAndList[index].user);
+                        var floatingStat = data.GetFloatingStatByUserAndPartNumber("unknown: " + fixedHostAndList[index].feature, fixedHostAndList[index].user);
                         if (floatingStat == null)
                         {
                             AwsFloatingStat floatingStatNewData = new AwsFloatingStat()

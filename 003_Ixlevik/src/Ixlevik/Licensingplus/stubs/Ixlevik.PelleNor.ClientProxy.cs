@@ -3,6 +3,7 @@ namespace Ixlevik.Licensingplus.stubs
     using System;
     using System.Collections;
     using System.Collections.Generic;
+    using System.Collections.ObjectModel;
     using Ixlevik.RpFramework.Metaschema;
     using Ixlevik.RpFramework.Client;
     using Ixlevik.RpFramework.Client.Marshaller;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using Ixlevik.Licensingplus.stubs.IxLicManagementSession;
+using static Ixlevik.Licensingplus.stubs.IxLicManagementSession;
 using Ixlevik.PelleNor.Interfaces;
 
 namespace Ixlevik.PelleNor.ClientProxy
@@ -649,7 +649,7 @@ namespace Ixlevik.PelleNor.ClientProxy
         }
 
         /// <summary>
-        /// CheckServer is answered on the client side when the connection is already up. In that
+        /// kActivationService is answered on the client side when the connection is already up. In that
         /// case the server is not asked, and FormattedError stays unset. Every other option, or a
         /// connection that is not up, goes to the server's Diagnose call.
         /// </summary>
@@ -657,10 +657,10 @@ namespace Ixlevik.PelleNor.ClientProxy
         {
             var server = LicensePlusClientProxy.Servers.OpenConnection(dns);
 
-            if (option == eDiagnoseOption.CheckServer && server.IsConnected)
+            if (option == eDiagnoseOption.kActivationService && server.IsConnected)
                 return new DiagnoseResponse() { Status = true };
 
-            RpfDiagnoseResponse serverResponse = server.Diagnose(option);
+            RpfDiagnoseResponse serverResponse = server.Diagnose(option.ToDiagnoseComponent());
 
             return new DiagnoseResponse()
             {
@@ -1045,7 +1045,7 @@ namespace Ixlevik.PelleNor.ClientProxy
         {
             var serverResponse = LicensePlusClientProxy.Servers.OpenConnection(dns).SetProxySettings(
                 dns,
-                new RpfProxySettings() { enabledSetting = settings.Enabled, userdefined = new RpfUserProxySetting() { port = settings.UserDefined.Port, server = settings.UserDefined.Server } }
+                new RpfProxySettings() { enabledSetting = (eRpfProxySettingType)settings.Enabled, userdefined = new RpfUserProxySetting() { port = settings.UserDefined.Port, server = settings.UserDefined.Server } }
             );
 
             return new ProxySettingsResponse()
@@ -1077,7 +1077,7 @@ namespace Ixlevik.PelleNor.ClientProxy
                 },
                 Settings = new ProxySettings()
                 {
-                    Enabled = serverResponse.settings.enabledSetting,
+                    Enabled = (eProxySettingType)serverResponse.settings.enabledSetting,
                     UserDefined = new UserDefinedProxySetting()
                     {
                         Port = serverResponse.settings.userdefined.port,
@@ -1105,7 +1105,7 @@ namespace Ixlevik.PelleNor.ClientProxy
                 },
                 Settings = new ProxySettings()
                 {
-                    Enabled = serverResponse.settings.enabledSetting,
+                    Enabled = (eProxySettingType)serverResponse.settings.enabledSetting,
                     UserDefined = new UserDefinedProxySetting()
                     {
                         Port = serverResponse.settings.userdefined.port,
@@ -1123,7 +1123,7 @@ namespace Ixlevik.PelleNor.ClientProxy
         {
             var serverResponse = LicensePlusClientProxy.Servers.OpenConnection(dns).SetCloudCentralStatus(
                 dns,
-                new RpfProxySettings() { enabledSetting = settings.Enabled, userdefined = new RpfUserProxySetting() { port = settings.UserDefined.Port, server = settings.UserDefined.Server } }
+                new RpfProxySettings() { enabledSetting = (eRpfProxySettingType)settings.Enabled, userdefined = new RpfUserProxySetting() { port = settings.UserDefined.Port, server = settings.UserDefined.Server } }
             );
 
             return new ProxySettingsResponse()
@@ -1155,7 +1155,7 @@ namespace Ixlevik.PelleNor.ClientProxy
                 },
                 Settings = new ProxySettings()
                 {
-                    Enabled = serverResponse.settings.enabledSetting,
+                    Enabled = (eProxySettingType)serverResponse.settings.enabledSetting,
                     UserDefined = new UserDefinedProxySetting()
                     {
                         Port = serverResponse.settings.userdefined.port,
@@ -1173,7 +1173,7 @@ namespace Ixlevik.PelleNor.ClientProxy
         {
             var serverResponse = LicensePlusClientProxy.Servers.OpenConnection(dns).SetLicenseStatsServerSettings(
                 dns,
-                new RpfProxySettings() { enabledSetting = settings.Enabled, userdefined = new RpfUserProxySetting() { port = settings.UserDefined.Port, server = settings.UserDefined.Server } }
+                new RpfProxySettings() { enabledSetting = (eRpfProxySettingType)settings.Enabled, userdefined = new RpfUserProxySetting() { port = settings.UserDefined.Port, server = settings.UserDefined.Server } }
             );
 
             return new ProxySettingsResponse()

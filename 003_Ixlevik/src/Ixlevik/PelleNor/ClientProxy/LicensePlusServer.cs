@@ -42,7 +42,9 @@ namespace Ixlevik.PelleNor.ClientProxy
             kImportProxyLicense = 18,
             kGetLicenseServerInfo = 19,
             kSetGetIEProxySettings = 20,
-            kUserAuthSettings = 21
+            kUserAuthSettings = 21,
+            kEntitlementCodeInfo = 22,
+            kActivationCodeInfo = 23
         }
 
         #endregion
@@ -1091,7 +1093,7 @@ namespace Ixlevik.PelleNor.ClientProxy
                 // Offline, this returns a formatted error. On an exception it returns null instead
                 // of an error object, so callers must handle both a null result and an error
                 // result.
-                return (IxLicManagementSession.RpfEntitlementCodeResponse)GetError(eOperation.kActivate, ServerError.eErrorCode.IxLicensingServiceConnectError);
+                return (IxLicManagementSession.RpfEntitlementCodeResponse)GetError(eOperation.kEntitlementCodeInfo, ServerError.eErrorCode.IxLicensingServiceConnectError);
             }
 
             try
@@ -1115,7 +1117,7 @@ namespace Ixlevik.PelleNor.ClientProxy
             {
                 // Same contract as GetEntitlementCodeInfo: a formatted error when offline, and
                 // null when an exception is thrown.
-                return (IxLicManagementSession.RpfActivationCodeInfoResponse)GetError(eOperation.kActivate, ServerError.eErrorCode.IxLicensingServiceConnectError);
+                return (IxLicManagementSession.RpfActivationCodeInfoResponse)GetError(eOperation.kActivationCodeInfo, ServerError.eErrorCode.IxLicensingServiceConnectError);
             }
 
             try
@@ -1418,6 +1420,27 @@ namespace Ixlevik.PelleNor.ClientProxy
 
                         return response;
                     }
+                case eOperation.kServerSettings:
+                    {
+                        var error = LicensePlusClientProxy.ErrorFormatter.Format(new ServerError(errorCode) { LicLocation = this.Dns });
+
+                        var response = new IxLicManagementSession.RpfServerSettingsResponse();
+                        response.errorInfo.message = error.Message;
+                        response.errorInfo.suggestions = error.Suggestions;
+                        return response;
+                    }
+                case eOperation.kEntitlementCodeInfo:
+                    {
+                        var error = LicensePlusClientProxy.ErrorFormatter.Format(new ServerError(errorCode) { LicLocation = this.Dns });
+
+                        var response = new IxLicManagementSession.RpfEntitlementCodeResponse();
+                        response.errorInfo.message = error.Message;
+                        response.errorInfo.suggestions = error.Suggestions;
+                        return response;
+                    }
+                case eOperation.kActivationCodeInfo:
+                    // This reply has no error field: status false is all it tells.
+                    return new IxLicManagementSession.RpfActivationCodeInfoResponse();
                 case eOperation.kLastConfirmationCode:
                     {
                         var serverError = new ServerError(errorCode)

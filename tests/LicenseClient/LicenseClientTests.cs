@@ -1,0 +1,173 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Ixlevik.Licensingplus.stubs;
+using Ixlevik.PelleNor.ClientProxy;
+using Ixlevik.PelleNor.Interfaces;
+using Tests.Licensing;
+using Xunit;
+
+namespace Tests.LicenseClient
+{
+    /// <summary>
+    /// The licence client (003) through LicenseManager (005) against the running licence daemon
+    /// nodedV2 on 8890, which does not know IxLicManagementSession and refuses every call: each
+    /// call must reach it and come back with the formatted connect error. Shares the daemon's
+    /// port with the licensing tests.
+    /// </summary>
+    [Collection("nodedV2")]
+    public class LicenseClientTests
+    {
+        private const string Host = "localhost";
+
+        private static void AssertRefused(object response, ServerError.eErrorCode code = ServerError.eErrorCode.IxLicensingServiceConnectError, string location = Host)
+        {
+            FormattedServerError expected = new ErrorFormatting().Format(new ServerError(code) { LicLocation = location });
+            FormattedServerError error = (FormattedServerError)response.GetType().GetProperty("FormattedError").GetValue(response);
+            Assert.False((bool)response.GetType().GetProperty("Status").GetValue(response), response.GetType().Name);
+            Assert.Equal(expected.Message, error.Message);
+            Assert.Equal(expected.Suggestions, error.Suggestions);
+        }
+
+        /// <summary>
+        /// Runs the calls against a daemon started for them and checks that its RPC server refused
+        /// each of the given number of calls (its log holds one verification error per refusal).
+        /// </summary>
+        private static void AssertServerRefused(int count, Action calls)
+        {
+            using (Daemon daemon = new Daemon("-console"))
+            {
+                daemon.WaitFor("listening on port 8890");
+                new LicensePlusClientProxy(Guid.NewGuid(), "");
+                calls();
+                string pid = Regex.Match(daemon.LogFile, @"nodedV2\.(\d+)\.log").Groups[1].Value;
+                Stopwatch watch = Stopwatch.StartNew();
+                int refused;
+                while ((refused = Directory.GetFiles(Path.Combine(Daemon.Folder, "logs"), "Ixlevik.RpFramework.Server.Core." + pid + ".*")
+                    .Sum(log => Regex.Matches(Read(log), "VerificationError").Count)) < count && watch.ElapsedMilliseconds < 10000)
+                    Thread.Sleep(100);
+                Assert.Equal(count, refused);
+            }
+        }
+
+        private static string Read(string file)
+        {
+            using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+            using (var reader = new StreamReader(stream))
+                return reader.ReadToEnd();
+        }
+
+        [Fact]
+        public void AdministrationCallsReachTheServerAndComeBackRefused()
+        {
+            FulfillInfo[] codes = { new FulfillInfo() { ActivationCode = "1234-5678", Quantity = 2 } };
+            LicenseServerInfo remote = new LicenseServerInfo() { ServerName = "remote", HostId = "id" };
+            ProxySettings settings = new ProxySettings() { Enabled = eProxySettingType.kUserDefined };
+            AssertServerRefused(27, () =>
+            {
+                ILicenseAdministration admin = LicenseManager.LicenseAdministration;
+                object[] responses =
+                {
+                    admin.GetVersion(Host), admin.GetHostID(Host), admin.ActivateLicenses(Host, codes),
+                    admin.DeactivateLicenses(Host, codes), admin.SynchronizeLicenses(Host),
+                    admin.ActivateProxyLicenses(Host, codes, remote), admin.DeactivateProxyLicenses(Host, codes, remote),
+                    admin.SynchronizeProxyLicenses(Host, remote), admin.ImportProxyLicense(Host, "content"),
+                    admin.GetLicenseServerInfo(Host), admin.GetLicenseList(Host), admin.GetFeatureUsage(Host),
+                    admin.ImportLicenseFile(Host, "/tmp/none.bin", ""), admin.GetServerSettings(Host),
+                    admin.GetOfflineRequest(Host), admin.GetEntitltmentCodeInfo(Host, "ENT-1"),
+                    admin.SetProxySettings(Host, settings), admin.GetProxySettings(Host),
+                    admin.SetCloudCentralStatus(Host, settings), admin.GetCloudCentralStatus(Host),
+                    admin.SetLicenseStatsServerSettings(Host, settings), admin.GetLicenseStatsServerSettings(Host),
+                };
+                foreach (object response in responses)
+                    AssertRefused(response);
+                // The client answers the service check itself, and only while connected.
+                AssertRefused(admin.DiagnoseServer(Host, eDiagnoseOption.kActivationService), ServerError.eErrorCode.DiagnosticActivServiceError);
+                AssertRefused(admin.DiagnoseServer(Host, eDiagnoseOption.kFRConnection), ServerError.eErrorCode.DiagnosticActivServiceError);
+                AssertRefused(admin.CollectDiagnostics(Host), ServerError.eErrorCode.DiagnosticActivServiceError);
+                // These two carry no formatted error.
+                Assert.False(admin.GetLastConfirmationCode(Host).Status);
+                Assert.False(admin.GetActivationCodeInfo(Host, "AC-1").Status);
+            });
+        }
+
+        [Fact]
+        public void MigrationCallsReachTheServerAndComeBackRefused()
+        {
+            AssertServerRefused(7, () =>
+            {
+                ILicenseMigration migration = LicenseManager.LicenseMigration;
+                const ServerError.eErrorCode connect = ServerError.eErrorCode.IxLicensingServiceConnectError;
+                AssertRefused(migration.MigrateHost(Host, ""));
+                // These act on this machine's own licence server.
+                AssertRefused(migration.ForceCompleteMigration(), connect, "127.0.0.1");
+                AssertRefused(migration.GetLastMigrationResponse(), connect, "127.0.0.1");
+                migration.DisableMigrationReport();
+                AssertRefused(migration.GetIxlevikWinHostid(), connect, "127.0.0.1");
+                AssertRefused(migration.GetIxlevikWinHostidV2(), connect, "127.0.0.1");
+                AssertRefused(migration.GetOfflineMigrationData(Host));
+            });
+        }
+
+        [Fact]
+        public void UserAuthCallsReachTheServerAndComeBackRefused()
+        {
+            AssertServerRefused(4, () =>
+            {
+                ILicenseUserAuth auth = LicenseManager.UserAuth;
+                AssertRefused(auth.SetUserAuthSettings(Host, new UserAuthSettings() { AuthRequired = true }));
+                AssertRefused(auth.GetUserAuthSettings(Host));
+                AssertRefused(auth.SetLoggedUserInfo(Host, new LoggedUserInfo() { Name = "user", Email = "user@example.com" }));
+                AssertRefused(auth.GetLoggedUserInfo(Host));
+            });
+        }
+    }
+
+    /// <summary>
+    /// The client-side parts: the error catalog, the diagnose options and the log file.
+    /// </summary>
+    public class LicenseClientLocalTests
+    {
+        [Fact]
+        public void EveryErrorCodeIsFormattedFromTheCatalog()
+        {
+            ErrorFormatting formatting = new ErrorFormatting();
+            foreach (ServerError.eErrorCode code in Enum.GetValues(typeof(ServerError.eErrorCode)))
+            {
+                FormattedServerError error = formatting.Format(new ServerError(code) { LicLocation = "srv01", ZipFileLocation = "/tmp/diag.zip" });
+                Assert.DoesNotContain("Formatting info is missing", error.Message);
+                Assert.Matches(code.ToString().StartsWith("INVALID_OUTPUT") ? "^The .*/tmp/diag.zip" : "^[A-Z].*srv01", error.Message);
+                Assert.DoesNotContain("{", error.Message + error.Suggestions);
+                Assert.NotEmpty(error.Suggestions);
+            }
+        }
+
+        [Fact]
+        public void DiagnoseOptionsMapToTheServersComponentsByMeaning()
+        {
+            Assert.Equal(IxLicManagementSession.eDiagnoseComponent.kNoded, eDiagnoseOption.kNoded.ToDiagnoseComponent());
+            Assert.Equal(IxLicManagementSession.eDiagnoseComponent.kFneServer, eDiagnoseOption.kFneServer.ToDiagnoseComponent());
+            Assert.Equal(IxLicManagementSession.eDiagnoseComponent.kFRConnection, eDiagnoseOption.kFRConnection.ToDiagnoseComponent());
+            Assert.Equal(IxLicManagementSession.eDiagnoseComponent.kFneServer, eDiagnoseOption.kActivationService.ToDiagnoseComponent());
+        }
+
+        [Fact]
+        public void TheProxyLogsToItsFileInTheLogFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "licclient-" + Guid.NewGuid().ToString("N"), "logs");
+            try
+            {
+                new LicensePlusClientProxy(Guid.NewGuid(), "LicClient", folder);
+                string log = File.ReadAllText(Path.Combine(folder, "LicClient." + Process.GetCurrentProcess().Id + ".log"));
+                Assert.Contains("License Manager Client Proxy Version " + LicensePlusClientProxy.Version, log);
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(folder), true);
+            }
+        }
+    }
+}
