@@ -185,8 +185,8 @@ namespace Ixlevik.RpFramework.Client.XmlMarshaller
                 }
             }
 
-            // If no address connected, m_socket is still null at this point and creating the
-            // stream fails here.
+            if (m_socket == null)
+                throw new SocketException((int)SocketError.ConnectionRefused);
             m_netstream = new NetworkStream(m_socket, true);
             if (compress)
             {
