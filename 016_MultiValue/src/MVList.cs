@@ -987,7 +987,7 @@ namespace MultiValue
         /// <summary>
         /// Builds a sorted index over [start, start+count). Each inner sequence sorts its own part,
         /// and the per-sequence indexes are then merged by their current lowest value. Returned
-        /// indexes are offset by each sequence's position inside the range. Empty input gives an
+        /// indexes are offset by each sequence's position in the list. Empty input gives an
         /// empty list.
         /// </summary>
         public MVValueSequence CreateSortedIndex(ulong start, ulong count)
@@ -1007,9 +1007,8 @@ namespace MultiValue
             // for each sequence in the range, create its sorted index and store it keyed by its lowest value
             SortedDictionary<SeqHolder, SeqHolder> sd = new SortedDictionary<SeqHolder, SeqHolder>();
             // Runs in range order, so the offset of sequence i equals the total length of the
-            // sequences before it inside the range. It is counted from the first sequence in the
-            // range, not from the start of the list.
-            ulong idxOffset = 0;
+            // sequences before it in the list; the indexes are positions in the whole list.
+            ulong idxOffset = start - localstart;
             for (int i = seqOffset1; i <= endindex; ++ i)
             {
                 ulong tmpstart = 0;
@@ -1151,7 +1150,7 @@ namespace MultiValue
 
             // for each sequence in the range, create its sorted index and store it keyed by its lowest value
             SortedDictionary<SeqHolder, SeqHolder> sd = new SortedDictionary<SeqHolder, SeqHolder>();
-            ulong idxOffset = 0;
+            ulong idxOffset = start - localstart;
             for (int i = seqOffset1; i <= endindex; ++ i)
             {
                 ulong tmpstart = 0;

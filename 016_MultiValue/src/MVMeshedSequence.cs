@@ -878,7 +878,7 @@ namespace MultiValue
                 return fullSort;
             }
             MVSequenceBuilder builder = new MVSequenceBuilder(configz);
-            MVSequenceBuilder dupBuilder = new MVSequenceBuilder(new MVConfig(MVValueFormat.kDecimal, 64));
+            MVSequenceBuilder dupBuilder = new MVSequenceBuilder(new MVConfig(MVValueFormat.kDecimal, 32));
             ulong currentIdx = 0;
             // When entries are filtered out, the inherited flags no longer line up. So the first
             // kept entry of each copied run is compared with the last kept value before it.
@@ -907,7 +907,10 @@ namespace MultiValue
                         }
                         else
                         {
-                            dupBuilder.Add(dupStatusLong.Limit(currentIdx, numToGrab));
+                            // The entry before it in the full index was skipped, so its flag is 0.
+                            dupBuilder.Add(MVInt32.Zero, "");
+                            if (numToGrab > 1)
+                                dupBuilder.Add(dupStatusLong.Limit(currentIdx + 1, numToGrab - 1));
                         }
                     }
                     else

@@ -225,7 +225,7 @@ namespace MultiValue
                 {
                     startIndexes[i] = 0;
                 }
-                return CalcPosFromIndex(startIndexes);
+                return CalcPosFromIndex(startIndexes) - start;
             }
             // With the ID sequence outermost, nothing wraps around it, so no further change
             // exists.
@@ -261,7 +261,7 @@ namespace MultiValue
                         return m_count - start;
                     startIndexes[i] = 0;
                 }
-                return CalcPosFromIndex(startIndexes);
+                return CalcPosFromIndex(startIndexes) - start;
             }
             else
             {

@@ -1051,7 +1051,7 @@ namespace MultiValue
 			{
 				// We know that none of the values are zero,
 				// so the result is a constant
-				return new MVCounter(other, zero, m_ctr.GetCount(), m_id, m_cfg);
+				return new MVCounter(zero, zero, m_ctr.GetCount(), m_id, m_cfg);
 			}
 
 			MVSequenceBuilder sb = new MVSequenceBuilder(m_cfg);

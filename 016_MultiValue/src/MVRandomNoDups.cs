@@ -976,12 +976,12 @@ public class MVRandomNoDups : MVValueSequence
 
     public MVValueSequence CreateSortedIndex(ulong start, ulong count)
     {
-        return Flatten(0, count, null).CreateSortedIndex(start, count);
+        return Flatten(0, start + count, null).CreateSortedIndex(start, count);
     }
 
     public MVValueSequence CreateSortedIndexWithDupStatus(ulong start, ulong count, out MVValueSequence dupStatus)
     {
-        return Flatten(0, count, null).CreateSortedIndexWithDupStatus(start, count, out dupStatus);
+        return Flatten(0, start + count, null).CreateSortedIndexWithDupStatus(start, count, out dupStatus);
     }
 
     public bool BinarySearchValueRange(MVValue searchLow, MVValue searchHigh, ulong searchStart, ulong searchCount, out ulong matchStart, out ulong matchCount)
@@ -1186,7 +1186,7 @@ public class MVRandomNoDups : MVValueSequence
 
         Parallel.For(0, (int)count, (i) =>
         {
-            result128[i] = SRS128(m_start + (uint128)(start + (ulong)i) * (uint128)m_stride, keys, rangeCount) * step + min;
+            result128[i] = SRS128(m_start + (start + (ulong)i) * m_stride, keys, rangeCount) * step + min;
         });
 
         return new MVArray(new List<uint128>(result128), m_id, m_cfg);

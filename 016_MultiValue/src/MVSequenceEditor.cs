@@ -63,7 +63,7 @@ namespace MultiValue
 
         public void RemapIds(RemapIdsDelegate remapDel)
         {
-            seq.RemapIds(remapDel);
+            seq = seq.RemapIds(remapDel);
         }
 
         public MVValueSequence Get()

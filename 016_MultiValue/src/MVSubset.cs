@@ -457,8 +457,9 @@ namespace MultiValue
 
         public MVValueSequence ReverseOrder()
         {
-            MVValueSequence reversed = m_inner.ReverseOrder();
-            return new MVSubset(reversed, m_offset, m_step, m_countPerStep);
+            // The taken runs, each reversed, in reverse order; the same pattern over the reversed
+            // inner sequence would take other elements.
+            return ConvertToList(0, m_count).ReverseOrder();
         }
 
         public MVValueSequence ConvertValueType(ValueTypeConvertDelegate convertDel, MVConfig newConfig)

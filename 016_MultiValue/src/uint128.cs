@@ -1007,11 +1007,12 @@ namespace MultiValue
             uint128 uu = u << n;
             uint[] unv;
             // The limbs above bit 127 hold the bits of u that u << n shifts out, so normalizing
-            // loses none of the dividend. With n = 0 nothing is shifted out, and 64 - n would be a
-            // shift by 64, which C# treats as a shift by 0.
-            if (n > 32)
+            // loses none of the dividend, and a top limb is always left for the first digit. With
+            // n = 0 nothing is shifted out, and 64 - n would be a shift by 64, which C# treats as
+            // a shift by 0; 96 - n is the same for n = 32.
+            if (n >= 32)
             {
-                unv = new uint[] {(uint)uu.m_least, (uint) (uu.m_least >> 32), (uint) uu.m_most, (uint)(uu.m_most >> 32), (uint)(u.m_most >> (64 - n)), (uint)(u.m_most >> (96 - n)) };
+                unv = new uint[] {(uint)uu.m_least, (uint) (uu.m_least >> 32), (uint) uu.m_most, (uint)(uu.m_most >> 32), (uint)(u.m_most >> (64 - n)), n == 32 ? 0 : (uint)(u.m_most >> (96 - n)) };
             }
             else if (n > 0)
             {
@@ -1019,21 +1020,15 @@ namespace MultiValue
             }
             else
             {
-                unv = new uint[] { (uint) u.m_least, (uint) (u.m_least >> 32), (uint ) u.m_most, (uint)(u.m_most >> 32) };
+                unv = new uint[] { (uint) u.m_least, (uint) (u.m_least >> 32), (uint ) u.m_most, (uint)(u.m_most >> 32), 0 };
             }
 
             uint[] q2 = new uint[3];
 
-            // A zero top limb is skipped so that the first digit comes from a nonzero high part.
-            // At most one limb is dropped.
-            int j = unv.Length - 1;
-            if (unv[j] == 0)
-            {
-                j--;
-            }
-
-            j = j - m;
-            for (; j >= 0; --j)
+            // One digit per window from the top limb down. With the three-limb divisor the windows
+            // stop at limb 1, since the divisor's dropped limb sits below it.
+            int j = unv.Length - 1 - m;
+            for (; j >= 4 - m; --j)
             {
                 ulong div = (((ulong)unv[j + m]) << 32) + unv[j + m - 1];
                 ulong qq = div / vnv[m - 1];
@@ -1076,7 +1071,7 @@ namespace MultiValue
                     z = 0;
                     for (int i = 0; i < m; ++i)
                     {
-                        z = z + (unv[i + j] + vnv[i]);
+                        z = z + unv[i + j] + vnv[i];
                         unv[i + j] = (uint)z;
                         z = z >> 32;
                     }

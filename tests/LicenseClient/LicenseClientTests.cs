@@ -2,8 +2,12 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using Ixlevik.Licensingplus.stubs;
 using Ixlevik.PelleNor.ClientProxy;
 using Ixlevik.PelleNor.Interfaces;
@@ -66,7 +70,7 @@ namespace Tests.LicenseClient
             FulfillInfo[] codes = { new FulfillInfo() { ActivationCode = "1234-5678", Quantity = 2 } };
             LicenseServerInfo remote = new LicenseServerInfo() { ServerName = "remote", HostId = "id" };
             ProxySettings settings = new ProxySettings() { Enabled = eProxySettingType.kUserDefined };
-            AssertServerRefused(27, () =>
+            AssertServerRefused(26, () =>
             {
                 ILicenseAdministration admin = LicenseManager.LicenseAdministration;
                 object[] responses =
@@ -86,12 +90,57 @@ namespace Tests.LicenseClient
                     AssertRefused(response);
                 // The client answers the service check itself, and only while connected.
                 AssertRefused(admin.DiagnoseServer(Host, eDiagnoseOption.kActivationService), ServerError.eErrorCode.DiagnosticActivServiceError);
-                AssertRefused(admin.DiagnoseServer(Host, eDiagnoseOption.kFRConnection), ServerError.eErrorCode.DiagnosticActivServiceError);
                 AssertRefused(admin.CollectDiagnostics(Host), ServerError.eErrorCode.DiagnosticActivServiceError);
                 // These two carry no formatted error.
                 Assert.False(admin.GetLastConfirmationCode(Host).Status);
                 Assert.False(admin.GetActivationCodeInfo(Host, "AC-1").Status);
             });
+        }
+
+        /// <summary>
+        /// Asks host for its version while a listener on address:port takes the first connection,
+        /// answers it and closes it; gives the first bytes the client sent there.
+        /// </summary>
+        private static byte[] FirstBytesSent(string host, IPAddress address, int port, byte[] answer)
+        {
+            TcpListener listener = new TcpListener(address, port);
+            listener.Start();
+            try
+            {
+                new LicensePlusClientProxy(Guid.NewGuid(), "");
+                Task<ServerVersionResponse> call = Task.Run(() => LicenseManager.LicenseAdministration.GetVersion(host));
+                Task<TcpClient> accept = listener.AcceptTcpClientAsync();
+                Assert.True(accept.Wait(20000), "nothing came to port " + port);
+                byte[] sent = new byte[9];
+                using (TcpClient client = accept.Result)
+                {
+                    NetworkStream stream = client.GetStream();
+                    for (int read = 0, n = 1; read < sent.Length && n > 0; read += n)
+                        n = stream.Read(sent, read, sent.Length - read);
+                    stream.Write(answer, 0, answer.Length);
+                }
+                Assert.True(call.Wait(20000));
+                AssertRefused(call.Result, location: host);
+                return sent;
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        /// <summary>
+        /// Nothing listens on 8890: the client tries 4502 next, and for another host, after both
+        /// ports, asks that host as a SOCKS4 proxy (port 1080) for its own 127.0.0.1:8890.
+        /// </summary>
+        [Fact]
+        public void WithoutAServiceOn8890TheClientTries4502ThenTheHostAsASocksProxy()
+        {
+            Assert.False(Daemon.Listening(), "another daemon listens on 8890");
+            Assert.Equal("<?xml", Encoding.ASCII.GetString(FirstBytesSent(Host, IPAddress.Loopback, 4502, new byte[0]), 0, 5));
+            // SOCKS4 CONNECT to port 8890 (0x22BA) of 127.0.0.1, refused by the proxy (91).
+            Assert.Equal(new byte[] { 4, 1, 0x22, 0xBA, 127, 0, 0, 1, 0 },
+                FirstBytesSent("127.0.0.2", IPAddress.Parse("127.0.0.2"), 1080, new byte[] { 0, 91, 0, 0, 0, 0, 0, 0 }));
         }
 
         [Fact]

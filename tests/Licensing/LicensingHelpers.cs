@@ -209,7 +209,9 @@ namespace Tests.Licensing
 
     /// <summary>
     /// nodedV2.exe started as README says (mono nodedV2.exe -console ...) from the test folder,
-    /// with its console input kept open for typed commands; ready once it listens on 8890.
+    /// with its console input kept open for typed commands; ready once its own log (one per
+    /// process) says "Ready...", which the daemon writes only after it has bound 8890. A start
+    /// that fails kills the process.
     /// </summary>
     internal sealed class Daemon : IDisposable
     {
@@ -229,7 +231,15 @@ namespace Tests.Licensing
             };
             m_process = Process.Start(info);
             LogFile = Path.Combine(Folder, "logs", "nodedV2." + m_process.Id + ".log");
-            WaitFor("Ready...");
+            try
+            {
+                WaitFor("Ready...");
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         public static bool Listening()
@@ -274,7 +284,7 @@ namespace Tests.Licensing
             Stopwatch watch = Stopwatch.StartNew();
             while (!Log.Contains(text))
             {
-                Assert.False(watch.ElapsedMilliseconds > 20000, "no '" + text + "' in the log:\n" + Log);
+                Assert.False(watch.ElapsedMilliseconds > 20000 || m_process.HasExited, "no '" + text + "' in the log:\n" + Log);
                 Thread.Sleep(100);
             }
             return Log;

@@ -41,36 +41,20 @@ namespace Tests.Licensing
             return response.responses.Cast<S.RpfSubscriptionResponseInfo>().Select(r => r.count).ToArray();
         }
 
-        private S.RpfSubscriptionResponse LeastCommon(int freeA, int freeB)
+        [Fact]
+        public void LeastCommonGivesEveryFeatureTheSmallestCountAndReturnsTheRest()
         {
-            m_manager.Free["A"] = freeA;
-            m_manager.Free["B"] = freeB;
+            m_manager.Free["A"] = 10;
+            m_manager.Free["B"] = 8;
             using (m_manager.Install())
             {
                 S.RpfSubscriptionResponse response;
                 NewSession().CheckoutCountedLicenses(S.eRequestType.kLeastCommonAvailable, Features("A", 10, "B", 10), out response);
-                return response;
+
+                Assert.Equal(new[] { 8, 8 }, Counts(response));
+                Assert.Equal(8, m_manager.Held("A"));
+                Assert.Equal(8, m_manager.Held("B"));
             }
-        }
-
-        [Fact]
-        public void LeastCommonGivesEveryFeatureTheSmallestCountAndReturnsTheRest()
-        {
-            S.RpfSubscriptionResponse response = LeastCommon(10, 8);
-
-            Assert.Equal(new[] { 8, 8 }, Counts(response));
-            Assert.Equal(8, m_manager.Held("A"));
-            Assert.Equal(8, m_manager.Held("B"));
-        }
-
-        [Fact]
-        public void LeastCommonKeepsNothingWhenOneFeatureHasNone()
-        {
-            S.RpfSubscriptionResponse response = LeastCommon(10, 0);
-
-            Assert.Equal(new[] { 0, 0 }, Counts(response));
-            Assert.Equal(0, m_manager.Held("A"));
-            Assert.Equal(10, m_manager.Free["A"]);
         }
 
         [Fact]

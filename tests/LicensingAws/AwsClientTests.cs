@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Ixlevik.Licensing.AWS;
 using Tests.Licensing;
 using Xunit;
@@ -95,11 +93,7 @@ namespace Tests.LicensingAws
         [Fact]
         public void FailedCallsGiveNothingAndKeepNothing()
         {
-            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-            closed.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port;
-            closed.Stop();
-            AWSClient client = Client(url);
+            AWSClient client = Client("http://127.0.0.1:" + AwsGatewayStandIn.FreePort());
 
             Assert.Equal(0, client.GetAlfedTime());
             Assert.Null(client.PostAssetLookup(new AwsAssetLookupData { id = "AC-1" }));

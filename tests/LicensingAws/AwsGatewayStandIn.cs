@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Web.Script.Serialization;
@@ -13,21 +14,37 @@ using Xunit;
 namespace Tests.LicensingAws
 {
     /// <summary>
-    /// The gateway stand-in (stubs/AwsGateway/aws_gateway.py) on a free port for a test; stopped on Dispose.
+    /// The gateway stand-in (stubs/AwsGateway/aws_gateway.py) on the given port (0: a free one) for a
+    /// test; stopped on Dispose, or when it does not start.
     /// </summary>
     internal sealed class AwsGatewayStandIn : IDisposable
     {
         private readonly Process m_process;
 
-        public AwsGatewayStandIn()
+        public AwsGatewayStandIn(int port = 0)
         {
-            m_process = Process.Start(new ProcessStartInfo("python3", "\"" + Script() + "\" --port 0")
+            m_process = Process.Start(new ProcessStartInfo("python3", "\"" + Script() + "\" --port " + port)
             {
                 UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
             });
             m_process.BeginErrorReadLine();
             string line = m_process.StandardOutput.ReadLine();   // listening on 127.0.0.1:PORT
+            if (line == null)
+            {
+                Dispose();
+                Assert.True(false, "the gateway stand-in did not start on port " + port);
+            }
             Url = "http://" + line.Split(' ')[2];
+        }
+
+        /// <summary>A loopback port that nothing listens on now.</summary>
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         public string Url { get; private set; }

@@ -34,12 +34,22 @@ namespace Tests.LoginApi
             {
                 UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
             });
-            process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (Requests) Requests.Add(e.Data); };
-            process.BeginErrorReadLine();
-            string line = process.StandardOutput.ReadLine() ?? throw new InvalidOperationException("the login stand-in did not start");
-            string[] words = line.Split(' ');          // listening on 127.0.0.1:PORT sha1 THUMBPRINT
-            Port = int.Parse(words[2].Split(':')[1]);
-            string thumbprint = words[4];
+            string thumbprint;
+            try
+            {
+                process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (Requests) Requests.Add(e.Data); };
+                process.BeginErrorReadLine();
+                string line = process.StandardOutput.ReadLine() ?? throw new InvalidOperationException("the login stand-in did not start");
+                string[] words = line.Split(' ');          // listening on 127.0.0.1:PORT sha1 THUMBPRINT
+                Port = int.Parse(words[2].Split(':')[1]);
+                thumbprint = words[4];
+            }
+            catch
+            {
+                if (!process.HasExited) process.Kill();
+                process.Dispose();
+                throw;
+            }
             trust = (s, certificate, chain, errors) => errors == SslPolicyErrors.None || certificate.GetCertHashString() == thumbprint;
             ServicePointManager.ServerCertificateValidationCallback += trust;
         }

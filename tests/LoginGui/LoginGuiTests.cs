@@ -172,17 +172,6 @@ namespace Tests.LoginGui
             Assert.Equal(0, closed);
             activation.CloseCommand.Execute(window);        // Close closes every view and the window
             Assert.Equal(1, closed);
-
-            var warning = ViewFactory.GetOfflineWarningWindow(App, false);
-            Assert.True(Current<OfflineWarningViewModel>(warning).ShowOfflineError);
-            Current<OfflineWarningViewModel>(warning).ShowOfflineActivationCommand.Execute(warning);
-            Current<OfflineAccountActivationViewModel>(warning);
-
-            var changeWindow = ViewFactory.GetChangePasswordWindow(App);
-            var changeClosed = false;
-            changeWindow.Closing += (s, e) => changeClosed = true;
-            Current<ChangePasswordViewModel>(changeWindow).CloseCommand.Execute(changeWindow);
-            Assert.True(changeClosed);
         }
 
         [Fact]

@@ -66,6 +66,7 @@ namespace Tests.MultiValue
             Assert.Equal("1/x 2/x 8/y 9/y", Show(list, true));
             Assert.Equal(new MVInt32(8), list.GetValue(2));
             Assert.Equal(2UL, list.GetCountBeforeNextId(0));
+            Assert.Equal("2 3", Show(list.CreateSortedIndex(2, 2)));
         }
 
         [Fact]
@@ -73,6 +74,11 @@ namespace Tests.MultiValue
         {
             Assert.Equal("1 1 2 2 3 3 1 1 2 2 3 3", Show(MVMeshedSequence.AddFullMesh(Counter(1, 1, 3), 2, 2)));
             Assert.Equal("1 2 3 1 2", Show(MVMeshedSequence.AddOTOMesh(Counter(1, 1, 3), 5)));
+            // Duplicate flags of a part of the sorted index, and of a mesh around a mesh.
+            Assert.Equal("7 8 9 10 11", Show(MVMeshedSequence.AddFullMesh(Counter(1, 1, 3), 2, 2).CreateSortedIndexWithDupStatus(7, 5, out MVValueSequence dup)));
+            Assert.Equal("0 0 1 0 1", Show(dup));
+            new MVMeshedSequence(MVMeshedSequence.AddOTOMesh(Counter(1, 1, 2), 3), 2, 6).CreateSortedIndexWithDupStatus(0, 6, out dup);
+            Assert.Equal("0 1 1 1 0 1", Show(dup));
         }
 
         [Fact]
@@ -80,6 +86,10 @@ namespace Tests.MultiValue
         {
             MVNest nest = new MVNest(new[] { Counter(100, 100, 2, "hi"), Counter(1, 1, 3, "lo") }, 0);
             Assert.Equal("101/hi 102/hi 103/hi 201/hi 202/hi 203/hi", Show(nest, true));
+            MVListBuilder lb = new MVListBuilder();
+            lb.Add(Counter(1, 1, 2, "x"));
+            lb.Add(Counter(3, 1, 1, "y"));
+            Assert.Equal(3UL, new MVNest(new[] { lb.Get(), Counter(10, 10, 2) }, 0).GetCountBeforeNextId(1));
         }
 
         [Fact]
@@ -119,6 +129,8 @@ namespace Tests.MultiValue
             Assert.NotEqual(Show(new MVRandom(new MVInt32(0xAB000000), new MVInt32(0xFF), hex, "r", 8, 50UL)), Show(r));
             for (ulong i = 0; i < 50; i++)
                 Assert.Equal(new MVInt32(0xAB000000), r.GetValue(i).And(new MVInt32(0xFFFFFF00)));
+            // The fixed bits keep every value nonzero.
+            Assert.Equal(MVInt32.Zero, r.LogicalNot(MVInt32.One).GetValue(0));
             MVValueSequence idx = r.CreateSortedIndexWithDupStatus(0, 50, out MVValueSequence dup);
             for (ulong i = 1; i < 50; i++)
             {
@@ -137,6 +149,9 @@ namespace Tests.MultiValue
             Assert.Equal(Enumerable.Range(10, 10).Select(i => i.ToString()), values.Split(' ').OrderBy(int.Parse));
             MVRandomNoDups stepped = new MVRandomNoDups(new MVInt32(0), new MVInt32(8), new MVInt32(2), 3, 5, "r", Dec32);
             Assert.Equal(new[] { "0", "2", "4", "6", "8" }, Show(stepped).Split(' ').OrderBy(int.Parse));
+            Assert.Equal(string.Join(" ", new ulong[] { 2, 3, 4 }.OrderBy(r.GetValue)), Show(r.CreateSortedIndex(2, 3)));
+            MVRandomNoDups v6 = new MVRandomNoDups(MVValueParse.ParseValue("::10"), MVValueParse.ParseValue("::1f"), null, 7, 16, "r", new MVConfig(MVValueFormat.kIPv6, 128));
+            Assert.Equal(Show(v6).Split(' ').Reverse(), Show(v6.ReverseOrder()).Split(' '));
         }
 
         [Fact]
@@ -150,6 +165,7 @@ namespace Tests.MultiValue
         public void SubsetTakesTheFirstOfEachBlock()
         {
             Assert.Equal("1 2 5 6", Show(new MVSubset(Counter(0, 1, 8), 1, 4, 2)));
+            Assert.Equal("6 3 0", Show(new MVSubset(Counter(0, 1, 8), 0, 3, 1).ReverseOrder()));
             Assert.Throws<System.ArgumentException>(() => new MVSubset(Counter(0, 1, 8), 0, 2, 3));
         }
     }

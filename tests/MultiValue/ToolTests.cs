@@ -41,6 +41,8 @@ namespace Tests.MultiValue
             ed.DeleteValue(3);
             ed.InsertValue(0, new MVInt32(7));
             Assert.Equal("7/e 0/e 42/e 2/e 4/e", Show(ed.Get(), true));
+            ed.RemapIds(id => "r");
+            Assert.Equal("7/r 0/r 42/r 2/r 4/r", Show(ed.Get(), true));
         }
 
         [Fact]

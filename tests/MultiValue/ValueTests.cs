@@ -14,6 +14,7 @@ namespace Tests.MultiValue
             Assert.Equal(128, cfg.length);
             Assert.Equal("2001:db8:0:0:0:0:0:1", MVValueParse.ParseValue("2001:db8::1").Format(MVValueFormat.kIPv6));
             Assert.Equal(new byte[] { 0x0a, 0xbc }, MVValueParse.ParseValue("0xabc", MVValueFormat.kVarLenHex).FormatBinary(MVValueBinaryFormat.kBigEndian));
+            Assert.Equal(new MVInt32(700), MVValueParse.ParseValue("7.", MVValueFormat.kDecimalFixed2));
         }
 
         [Fact]
@@ -35,6 +36,9 @@ namespace Tests.MultiValue
             Assert.Equal(25UL, a.Divide(b));
             Assert.Equal(new MVInt32(500), a.Multiply(2, 32));
             Assert.True(b.LessThan(a));
+            // 128-bit division by a divisor of 2^64 or more.
+            Assert.Equal(1UL, MVValueParse.ParseValue("ffff::").Divide(MVValueParse.ParseValue("8000::1")));
+            Assert.Equal(new uint128(0, 0x8742e04d485e338f), new uint128(0x1ac5, 0x9b5d4adedd078063) % new uint128(2, 0x160f702c76e37384));
         }
     }
 }

@@ -37,11 +37,18 @@ namespace Tests.RpfClient
         public RpfServerFixture()
         {
             Register();
+            Port = FreePort();
+            XPServer.Instance.Start(Port, true);
+        }
+
+        /// <summary>A loopback port where nothing listens.</summary>
+        public static int FreePort()
+        {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            XPServer.Instance.Start(Port, true);
+            return port;
         }
 
         /// <summary>Registers Note with the server and its proxy with the client.</summary>
@@ -98,18 +105,28 @@ namespace Tests.RpfClient
             i_context.Session.GetData("key", ref data);
             Assert.Equal("value of " + i_context.HostName, data);
 
-            string marker = "marker " + Guid.NewGuid();
+            string marker = null;
+            ClientException error = null;
             ManualResetEvent received = new ManualResetEvent(false);
             XPServerRemote.LogEventHandler handler = (i_args, i_error) =>
             {
-                if (i_error == null && i_args.message == marker)
+                if (i_error != null)
+                    error = i_error;
+                else if (i_args.message == marker)
                     received.Set();
             };
-            i_context.XPServerRemote.LogEvent += handler;
-            XPServerRemote.Ping(i_context);
-            Log.Info(marker);
-            Assert.True(received.WaitOne(10000), "no LogEvent");
-            i_context.XPServerRemote.LogEvent -= handler;
+            // Twice: the server's answer to the first subscription's cancel reaches the second as no error.
+            for (int i = 0; i < 2; i++)
+            {
+                marker = "marker " + Guid.NewGuid();
+                received.Reset();
+                i_context.XPServerRemote.LogEvent += handler;
+                XPServerRemote.Ping(i_context);
+                Log.Info(marker);
+                Assert.True(received.WaitOne(10000), "no LogEvent");
+                i_context.XPServerRemote.LogEvent -= handler;
+            }
+            Assert.Null(error);
         }
 
         [Fact]
@@ -209,6 +226,23 @@ namespace Tests.RpfClient
             Assert.Same(context, closed);
             Assert.DoesNotContain(context, TransactionFactory.Factory.GetAllTransactionContexts());
             Assert.Throws<InvalidOperationException>(() => XPServerRemote.Ping(context));
+        }
+
+        /// <summary>As the licence client does: no listener gives a SocketException, and the same context then tries the next port.</summary>
+        [Fact]
+        public void InitWhereNothingListensThrowsSocketExceptionAndTheContextTriesTheNextPort()
+        {
+            ITransactionContext context = TransactionFactory.Factory.CreateTransactionContext();
+            Assert.Throws<SocketException>(() => context.Init("127.0.0.1", RpfServerFixture.FreePort(), "tester", "", "RpfClientTests", "Tests"));
+            context.Init("127.0.0.1", m_server.Port, "tester", "", "RpfClientTests", "Tests");
+            try
+            {
+                XPServerRemote.Ping(context);
+            }
+            finally
+            {
+                context.Close();
+            }
         }
 
         [Fact]

@@ -161,16 +161,21 @@ namespace TestPlugin
         public const string SessionType = "Ixlevik.RpFramework.XPSession";
 
         private readonly TcpClient m_tcp;
-        private readonly NetworkStream m_stream;
+        private readonly Stream m_stream;
         private readonly MemoryStream m_partial = new MemoryStream();
         private readonly List<XmlElement> m_unread = new List<XmlElement>();
         private int m_nextId = 1;
 
-        public RawClient(int i_port)
+        public RawClient(int i_port, bool i_compressed = false)
         {
             m_tcp = new TcpClient("127.0.0.1", i_port);
             m_tcp.ReceiveTimeout = 30000;
             m_stream = m_tcp.GetStream();
+            if (i_compressed)
+            {
+                m_stream.WriteByte(0xAB);
+                m_stream = new Ixlevik.RpFramework.Communication.ZipChunkStream(m_stream, 4096, false);
+            }
         }
 
         public static string In(string i_type, string i_value)
@@ -233,6 +238,7 @@ namespace TestPlugin
         {
             byte[] data = Encoding.UTF8.GetBytes(i_xml + "\0");
             m_stream.Write(data, 0, data.Length);
+            m_stream.Flush();
         }
 
         private XmlElement receive()

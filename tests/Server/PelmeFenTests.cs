@@ -117,7 +117,16 @@ namespace Tests.Server
             File.WriteAllText(bad, "not an assembly");
             string other = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "xunit.abstractions.dll");
             Server = new PelmeFen("-debug -load \"" + bad + ";" + other + ";" + PluginPath + "\"");
-            Port = Server.WaitReady();
+            try
+            {
+                Port = Server.WaitReady();
+            }
+            catch
+            {
+                // xunit disposes no fixture whose constructor failed.
+                Dispose();
+                throw;
+            }
         }
 
         public void Dispose()
@@ -163,11 +172,11 @@ namespace Tests.Server
         public void ServerRemotePingsAndGivesTheCoreVersion()
         {
             using (RawClient client = new RawClient(m_fixture.Port))
-            {
                 Assert.Empty(client.Invoke(Srv, SrvType, "Ping"));
-                // A static method is also reached with no object, through the type.
+            // A connection that opens with the byte 0xAB talks in compressed chunks both ways; a
+            // static method is also reached with no object, through the type.
+            using (RawClient client = new RawClient(m_fixture.Port, true))
                 Assert.Equal(new[] { "1.0.0.0" }, client.Invoke("ts/" + Guid.Empty, SrvType, "GetVersion", RawClient.Out("string")));
-            }
         }
 
         [Fact]
@@ -203,6 +212,8 @@ namespace Tests.Server
                 client.Invoke(Srv, SrvType, "Ping");
                 XmlElement traced = client.Next(logEvents, "event-preliminary-resp");
                 Assert.Contains("REMOTE_CALLS", traced.InnerXml);
+                // The type carries the level's number, which the client's eLogMessageType reads as kTrace.
+                Assert.Equal("5", traced.SelectSingleNode("retval/member[@name='type']").InnerText);
 
                 client.Invoke(Srv, SrvType, "ClearTracingTags");
                 // With the tags cleared, GetVersion is not traced; the error of the unknown method is

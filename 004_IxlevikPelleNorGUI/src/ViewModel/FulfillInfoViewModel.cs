@@ -22,7 +22,7 @@ namespace Ixlevik.PelleNor.GUI.ViewModel
         private string _totalQuantity = string.Empty;
         private string _product = string.Empty;
         private string _description = string.Empty;
-        private bool _isChecked = true;
+        private bool _isChecked;
         private bool _infoRetrieved;
         private Action _onChecked;
         private Action _onUnchecked;

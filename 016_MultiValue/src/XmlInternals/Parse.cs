@@ -959,7 +959,7 @@ namespace MultiValue.XmlInternals
 							int chopped = val.Length - dot - 1;
 							if (dot == -1 || chopped == 0)
 							{
-								MVValue ret = ParseValue(val, MVValueFormat.kDecimal, length);
+								MVValue ret = ParseValue(dot == -1 ? val : val.Substring(0, dot), MVValueFormat.kDecimal, length);
 								return ret.Multiply(100, length);
 							}
 							else

@@ -60,7 +60,7 @@ namespace LoginGui.ViewModels.Helpers
         {
             get
             {
-                // Same rule here: only eTest gives the test link, and every other value gives the
+                // Same rule here: only kTest gives the test link, and every other value gives the
                 // production link.
                 switch (LoginApi.EnvironmentSelection.Instance.SelectedEnvironment)
                 {
