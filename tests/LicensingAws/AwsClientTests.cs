@@ -93,7 +93,7 @@ namespace Tests.LicensingAws
         [Fact]
         public void FailedCallsGiveNothingAndKeepNothing()
         {
-            AWSClient client = Client("http://127.0.0.1:" + AwsGatewayStandIn.FreePort());
+            AWSClient client = Client("http://127.0.0.1:" + LoopbackPort.Free());
 
             Assert.Equal(0, client.GetAlfedTime());
             Assert.Null(client.PostAssetLookup(new AwsAssetLookupData { id = "AC-1" }));

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Web.Script.Serialization;
@@ -35,16 +34,6 @@ namespace Tests.LicensingAws
                 Assert.True(false, "the gateway stand-in did not start on port " + port);
             }
             Url = "http://" + line.Split(' ')[2];
-        }
-
-        /// <summary>A loopback port that nothing listens on now.</summary>
-        public static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         public string Url { get; private set; }

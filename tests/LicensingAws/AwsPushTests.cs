@@ -42,7 +42,7 @@ namespace Tests.LicensingAws
             Directory.CreateDirectory(licenses);
             File.WriteAllText(Path.Combine(licenses, "analyzer.json"),
                 "{\"Count\":5,\"Product\":\"Analyzer\",\"PartNumber\":\"PN-1\",\"ActivationCode\":\"AC-1\",\"ExpirationDate\":\"2099-12-31\",\"Features\":[{\"Name\":\"F\",\"Count\":5}]}");
-            int port = AwsGatewayStandIn.FreePort();
+            int port = LoopbackPort.Free();
             try
             {
                 using (new AwsDaemonSettings(true, "http://127.0.0.1:" + port))

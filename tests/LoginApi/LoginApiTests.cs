@@ -101,7 +101,7 @@ namespace Tests.LoginApi
         public void AddressWithNoServerFallsBackToSavedCredentials()
         {
             Assert.True(NewProvider().Login(new LoginInfo(Email, Password)));
-            LoginStandIn.SetUmAddress("127.0.0.1:" + LoginStandIn.FreePort());
+            LoginStandIn.SetUmAddress("127.0.0.1:" + LoopbackPort.Free());
 
             var api = NewProvider();
             Assert.True(api.Login(new LoginInfo(Email, Password)));
@@ -164,7 +164,7 @@ namespace Tests.LoginApi
         [Fact]
         public void PasswordCallsWithNoServerAreOffline()
         {
-            LoginStandIn.SetUmAddress("127.0.0.1:" + LoginStandIn.FreePort());
+            LoginStandIn.SetUmAddress("127.0.0.1:" + LoopbackPort.Free());
             var api = NewProvider();
             Assert.Throws<OfflineException>(() => api.ChangePassword(new PasswordInfo(Email, Password, "Secret2")));
             Assert.NotEmpty(api.GetLastError());

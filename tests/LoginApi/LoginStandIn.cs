@@ -78,16 +78,6 @@ namespace Tests.LoginApi
             saved.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
-        /// <summary>A loopback port that nothing listens on.</summary>
-        public static int FreePort()
-        {
-            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         /// <summary>Stops the stand-in; a second call does nothing.</summary>
         public void Dispose()
         {

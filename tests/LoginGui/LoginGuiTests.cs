@@ -117,7 +117,7 @@ namespace Tests.LoginGui
         [Fact]
         public void UnreachableServerSetsOfflineModeAndClosesTheWindowWithFalse()
         {
-            LoginStandIn.SetUmAddress("127.0.0.1:" + LoginStandIn.FreePort());
+            LoginStandIn.SetUmAddress("127.0.0.1:" + LoopbackPort.Free());
             var window = LoginWindow(Email, Password, out var login);
             Run(login, login.PerformLoginCommand, window);
 
@@ -199,7 +199,7 @@ namespace Tests.LoginGui
             Run(change, change.PerformChangePasswordCommand, window);
             Assert.Equal(Resources.ErrorMessage_PasswordMatch, change.ErrorMessage);
 
-            LoginStandIn.SetUmAddress("127.0.0.1:" + LoginStandIn.FreePort());
+            LoginStandIn.SetUmAddress("127.0.0.1:" + LoopbackPort.Free());
             change.PasswordConfirmation = "Secret2";
             Run(change, change.PerformChangePasswordCommand, window);
             Assert.Equal(Resources.ErrorMessage_ChangePasswordOffline, change.OfflineErrorMessage);
@@ -219,7 +219,7 @@ namespace Tests.LoginGui
         {
             Assert.True(Manager.LoginApiProvider.Login(Credentials(Email, Password)));
             Manager.LoginApiProvider.Logout(App);
-            LoginStandIn.SetUmAddress("127.0.0.1:" + LoginStandIn.FreePort());
+            LoginStandIn.SetUmAddress("127.0.0.1:" + LoopbackPort.Free());
 
             var window = ViewFactory.GetOfflineWarningWindow(App, true);
             Assert.False(Current<OfflineWarningViewModel>(window).ShowOfflineError);

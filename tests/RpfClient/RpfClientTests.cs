@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Ixlevik.RpFramework.Client;
@@ -37,18 +36,8 @@ namespace Tests.RpfClient
         public RpfServerFixture()
         {
             Register();
-            Port = FreePort();
+            Port = LoopbackPort.Free();
             XPServer.Instance.Start(Port, true);
-        }
-
-        /// <summary>A loopback port where nothing listens.</summary>
-        public static int FreePort()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
 
         /// <summary>Registers Note with the server and its proxy with the client.</summary>
@@ -233,7 +222,7 @@ namespace Tests.RpfClient
         public void InitWhereNothingListensThrowsSocketExceptionAndTheContextTriesTheNextPort()
         {
             ITransactionContext context = TransactionFactory.Factory.CreateTransactionContext();
-            Assert.Throws<SocketException>(() => context.Init("127.0.0.1", RpfServerFixture.FreePort(), "tester", "", "RpfClientTests", "Tests"));
+            Assert.Throws<SocketException>(() => context.Init("127.0.0.1", LoopbackPort.Free(), "tester", "", "RpfClientTests", "Tests"));
             context.Init("127.0.0.1", m_server.Port, "tester", "", "RpfClientTests", "Tests");
             try
             {
