@@ -1,4 +1,6 @@
 using Ixlevik.RpFramework.Server.Core;
+using Ixlevik.RpFramework.Server.Marshaller.Binary.BinarySchema;   //sg!usings
+using Ixlevik.RpFramework.Server.Marshaller.Binary;
 using Ixlevik.RpFramework.Metaschema;
 
 namespace Ixlevik.RpFramework.Server.Core

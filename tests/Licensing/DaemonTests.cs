@@ -103,7 +103,7 @@ namespace Tests.Licensing
             string licenses = Path.Combine(Daemon.Folder, "licenses");
             Directory.CreateDirectory(licenses);
             File.WriteAllText(Path.Combine(licenses, "analyzer.json"),
-                "{\"Count\":5,\"Product\":\"Analyzer\",\"PartNumber\":\"PN-1\",\"PartDescription\":\"Analyzer, 5 seats\",\"Version\":\"3.0\",\"ActivationCode\":\"AC-1\",\"ExpirationDate\":\"2099-12-31\",\"Features\":[{\"Name\":\"F\",\"Count\":5}]}");
+                "{\"Count\":5,\"Product\":\"Analyzer\",\"PartNumber\":\"PN-1\",\"Version\":\"3.0\",\"ActivationCode\":\"AC-1\",\"ExpirationDate\":\"2099-12-31\",\"Features\":[{\"Name\":\"F\",\"Count\":5}]}");
             File.WriteAllText(Path.Combine(licenses, "old.json"), "{\"Count\":1,\"Product\":\"Old\",\"ExpirationDate\":\"2001-01-31\"}");
             try
             {
@@ -120,6 +120,9 @@ namespace Tests.Licensing
                     Assert.Equal("PN-1", license.partNo);
                     Assert.Equal(5, license.count);
                     Assert.Equal("AC-1", license.activationKey);
+                    Assert.Equal("Analyzer", license.product);
+                    Assert.Equal("3.0", license.version);
+                    Assert.Equal("", license.description);
 
                     Guid session = CreateSession(wire, Guid.NewGuid());
                     wire.Call(session, "Ping");

@@ -60,7 +60,7 @@ namespace Tests.LicensingAws
                         string nodeId = Regex.Match(log, @"NodeID = (\w+)").Groups[1].Value;
                         Assert.Equal("{\"id\":\"AC-1\"}", gateway.WaitFor("/lookup", "AC-1").body);
                         Assert.Equal("test-key", gateway.WaitFor("/assets", "\"id\":\"" + nodeId + "-\"").apiKey);
-                        gateway.WaitFor("/dss", "{\"product\":\"Analyzer\",\"partNumber\":\"PN-1\",\"partDescription\":null,\"expirationDate\":\"2099-12-31\",\"count\":5,\"activationCode\":\"AC-1\",\"owner\":\"unknown\"}");
+                        gateway.WaitFor("/dss", "{\"product\":\"Analyzer\",\"partNumber\":\"PN-1\",\"partDescription\":\"\",\"expirationDate\":\"2099-12-31\",\"count\":5,\"activationCode\":\"AC-1\",\"owner\":\"unknown\"}");
 
                         // The user is named as such while a session lasts (not host\user); a refused
                         // feature counts under the part number of the installed licence that holds

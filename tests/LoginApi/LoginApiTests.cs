@@ -98,14 +98,14 @@ namespace Tests.LoginApi
         }
 
         [Fact]
-        public void AddressWithNoServerFallsBackToSavedCredentials()
+        public void AddressWithNoServerRefusesCredentialsSavedWithoutAToken()
         {
             Assert.True(NewProvider().Login(new LoginInfo(Email, Password)));
             LoginStandIn.SetUmAddress("127.0.0.1:" + LoopbackPort.Free());
 
-            var api = NewProvider();
-            Assert.True(api.Login(new LoginInfo(Email, Password)));
-            Assert.Equal(Email, api.GetCurrentUser().Email);
+            // the UM server gives no token: the saved credentials hold nothing to match a password against
+            Assert.Throws<OfflineException>(() => NewProvider().Login(new LoginInfo(Email, "wrong")));
+            Assert.Throws<OfflineException>(() => NewProvider().Login(new LoginInfo(Email, Password)));
             // nobody saved: the offline state reaches the caller
             Assert.Throws<OfflineException>(() => NewProvider().Login(new LoginInfo("bob@example.com", Password)));
         }

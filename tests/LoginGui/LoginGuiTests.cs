@@ -217,19 +217,25 @@ namespace Tests.LoginGui
         [Fact]
         public void OfflineActivationLogsInWithTheSavedCredentials()
         {
-            Assert.True(Manager.LoginApiProvider.Login(Credentials(Email, Password)));
+            // AuthUtils (no UM address) saves a token with the credentials, on the constant server name
+            LoginStandIn.SetUmAddress(null);
+            using (new LoginStandIn(443, Email + ":" + Password))
+                Assert.True(Manager.LoginApiProvider.Login(Credentials(Email, Password)));
             Manager.LoginApiProvider.Logout(App);
-            LoginStandIn.SetUmAddress("127.0.0.1:" + LoopbackPort.Free());
 
             var window = ViewFactory.GetOfflineWarningWindow(App, true);
             Assert.False(Current<OfflineWarningViewModel>(window).ShowOfflineError);
             Current<OfflineWarningViewModel>(window).ShowOfflineActivationCommand.Execute(window);
             var activation = Current<OfflineAccountActivationViewModel>(window);
             activation.Email = Email;
-            activation.Password = Password;
+            activation.Password = "wrong";
             activation.Token = "123456";
             Run(activation, activation.PerformLoginCommand, window);
+            Assert.Null(window.DialogResult);
+            Assert.False(Manager.LoginApiProvider.IsLoggedIn());
 
+            activation.Password = Password;
+            Run(activation, activation.PerformLoginCommand, window);
             Assert.True(window.DialogResult);
             Assert.Equal(Email, Manager.CurrentUserDetails.Email);
         }

@@ -5,7 +5,7 @@ namespace Ixlevik.PelleNor.GUI.ViewModel
     /// <summary>
     /// One row of the activate window: an activation code (or, until its codes are known, an
     /// entitlement code) with the quantity to activate and what the license server tells of it.
-    /// Rows start checked; checking or unchecking a row calls the handlers set by the window's view
+    /// Rows start unchecked; checking or unchecking a row calls the handlers set by the window's view
     /// model.
     /// </summary>
     public class FulfillInfoViewModel : ViewModelBase

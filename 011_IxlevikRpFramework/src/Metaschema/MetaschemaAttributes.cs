@@ -19,6 +19,20 @@ namespace Ixlevik.RpFramework.Metaschema
     }
 
     /// <summary>
+    /// Text and summary of a generated property or method, as XML fragments.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Method, Inherited = true, AllowMultiple = false)]
+    public sealed class PropertyMetadataAttribute : Attribute
+    {
+        public readonly string Xml;
+
+        public PropertyMetadataAttribute(string xml)
+        {
+            Xml = xml;
+        }
+    }
+
+    /// <summary>
     /// Position of a member when the members of a remote class are listed.
     /// </summary>
     [AttributeUsage(AttributeTargets.All, Inherited = true, AllowMultiple = false)]

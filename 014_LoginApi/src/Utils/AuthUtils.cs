@@ -121,11 +121,11 @@ namespace LoginApi.Utils
 
         /// <summary>
         /// Tells whether the e-mail and password typed match the saved token. Credentials saved without a
-        /// token (the UM server gives none) carry nothing more to check than the e-mail that found them.
+        /// token (the UM server gives none) have nothing to match the password against, and are refused.
         /// </summary>
         internal static bool CheckUserInfoWithToken(ILoginInfo loginInfo, string token)
         {
-            return token == null || token == MakeToken(loginInfo.Email, loginInfo.Password);
+            return token != null && token == MakeToken(loginInfo.Email, loginInfo.Password);
         }
 
         #endregion Internal Methods

@@ -1,5 +1,9 @@
 using System;
 using System.Net.Mail;
+using System.Runtime.CompilerServices;
+
+// The login window (015) checks the e-mail that a user types by this same rule.
+[assembly: InternalsVisibleTo("LoginGui")]
 
 namespace LoginApi.Utils
 {

@@ -1,4 +1,5 @@
 using LoginApi.Interfaces;
+using LoginApi.Utils;
 using LoginGui.Interfaces;
 using LoginGui.Models;
 using LoginGui.ViewModels.Helpers;
@@ -25,7 +26,7 @@ namespace LoginGui.ViewModels
             set
             {
                 m_model.Email = value;
-                InputValidation.SetError(m_validationErrors, "Email", InputValidation.IsValidEmail(value));
+                InputValidation.SetError(m_validationErrors, "Email", Validation.IsValidEmail(value));
                 OnPropertyChanged("Email");
             }
         }

@@ -14,7 +14,7 @@ namespace Ixlevik.Licensing.AWS
     /// Reads the licences installed on this machine: each is one JSON file (*.json, the fields of
     /// InstalledLicense) in the licence settings directory, the folder "licenses" beside the
     /// program. A licence counts as registered when its file was written; one whose
-    /// ExpirationDate has passed is left out.
+    /// ExpirationDate has passed is left out, and a text field that a file leaves out reads empty.
     /// </summary>
     internal class InstalledLicensesReader
     {
@@ -63,6 +63,11 @@ namespace Ixlevik.Licensing.AWS
                     {
                         license.Features = new List<InstalledLicenseFeature>();
                     }
+                    license.Product = license.Product ?? string.Empty;
+                    license.PartNumber = license.PartNumber ?? string.Empty;
+                    license.PartDescription = license.PartDescription ?? string.Empty;
+                    license.Version = license.Version ?? string.Empty;
+                    license.ActivationCode = license.ActivationCode ?? string.Empty;
                     licenses.Add(license);
                     DateTime written = File.GetLastWriteTimeUtc(file);
                     if (written > last)

@@ -7,6 +7,8 @@ namespace Ixlevik.RpFramework
     using System.Reflection;
     using System.ComponentModel;
     using Ixlevik.RpFramework.Server.Core;
+    using Ixlevik.RpFramework.Server.Marshaller.Binary;
+    using Ixlevik.RpFramework.Server.Marshaller.Binary.BinarySchema;   //sg!usings
     using Ixlevik.RpFramework.Metaschema;
 
     #endregion
@@ -21,7 +23,9 @@ namespace Ixlevik.RpFramework
      * This attribute was automatically generated. Do not change the values.
      * 73c2a7f4-3db4-9713-b17e-7e3653229d4d.
      */
+    [XInfo(XmiId = "73c2a7f4-3db4-9713-b17e-7e3653229d4d", Owner = "")]
     //X[(auto_gen_attribs_end)]XX
+    [XMetaclass(ms_name = "XPShadowedObject", ms_schemaKind = XProtocolSchemaKind.Concrete | XProtocolSchemaKind.Mixin | XProtocolSchemaKind.Mapper)]
     [CLSCompliant(false)]
     //S[(ClassOrStructure)]
     abstract public class XPShadowedObject : XPShadowedObjectSkeleton
@@ -67,6 +71,7 @@ namespace Ixlevik.RpFramework
          * This attribute was automatically generated. Do not change the values.
          * afa6c076-e2c9-cd20-b180-70a5a5db0fc2.
          */
+        [XInfo(XmiId = "afa6c076-e2c9-cd20-b180-70a5a5db0fc2", Owner = "")]
         //X[(auto_gen_attribs_end)]XX
         protected XPShadowedObject()
             : base()
@@ -86,6 +91,8 @@ namespace Ixlevik.RpFramework
          * This attribute was automatically generated. Do not change the values.
          * 109e3a59-f308-db13-b17e-7e3653229d4d.
          */
+        [XInfo(XmiId = "109e3a59-f308-db13-b17e-7e3653229d4d", Owner = "efccf4ab-9a40-49a3-18e4-2a4c00f5b5ef")]
+        [XProperty(SchemaKind.AttributeKind, "", false, false), XUpdate(XUpdateMode.Unrestricted), XAccess(XAccessMode.Read)]
         //X[(auto_gen_attribs_end)]XX
         public Boolean IsClientCall
         //S[(Attribute)]
@@ -111,6 +118,8 @@ namespace Ixlevik.RpFramework
          * This attribute was automatically generated. Do not change the values.
          * f48eca4e-4c03-1fe6-b18b-70a5a5db0fc2.
          */
+        [XInfo(XmiId = "f48eca4e-4c03-1fe6-b18b-70a5a5db0fc2", Owner = "efccf4ab-9a40-49a3-18e4-2a4c00f5b5ef")]
+        [XProperty(SchemaKind.AttributeKind, "", false, false), XUpdate(XUpdateMode.Unrestricted), XAccess(XAccessMode.Read)]
         //X[(auto_gen_attribs_end)]XX
         public Boolean NeedToShadow
         //S[(Attribute)]
@@ -133,11 +142,20 @@ namespace Ixlevik.RpFramework
          * This attribute was automatically generated. Do not change the values.
          * 9ec57fa1-5fad-278e-b17c-7e3653229d4d.
          */
+        [XInfo(XmiId = "9ec57fa1-5fad-278e-b17c-7e3653229d4d", Owner = "41861588-fab3-413e-13a8-dc132b4cd652")]
+        [XProperty(SchemaKind.AttributeKind, "", true, false), XUpdate(XUpdateMode.Once), XAccess(XAccessMode.None)]
+        [PropertyMetadata(@"" +
+            @"<Text>" +
+          @"</Text>" +
+          @"<Summary>" +
+          @"</Summary>")
+        ]
         //X[(auto_gen_attribs_end)]XX
         [System.ComponentModel.DefaultValue(false)]
         [Description(@"" +
 @"")]
 
+		[XPath(ms_xpath = "Shadowed")]
         public Boolean Shadowed
         //S[(Attribute)]
         {
@@ -181,6 +199,14 @@ namespace Ixlevik.RpFramework
          * This attribute was automatically generated. Do not change the values.
          * 80422332-93b8-dbbd-b17c-7e3653229d4d.
          */
+        [XInfo(XmiId = "80422332-93b8-dbbd-b17c-7e3653229d4d", Owner = "27a6b0b3-167b-4052-3b2b-de207463b3bc")]
+        [XProperty(SchemaKind.OperationKind, "", true, false)]
+        [PropertyMetadata(@"" +
+            @"<Text>" +
+          @"</Text>" +
+          @"<Summary>" +
+          @"</Summary>")
+        ]
         //X[(auto_gen_attribs_end)]XX
         [Description(@"" +
 @"")]
@@ -217,6 +243,14 @@ namespace Ixlevik.RpFramework
          * This attribute was automatically generated. Do not change the values.
          * b2dd92ab-16ca-eab3-b17d-7e3653229d4d.
          */
+        [XInfo(XmiId = "b2dd92ab-16ca-eab3-b17d-7e3653229d4d", Owner = "27a6b0b3-167b-4052-3b2b-de207463b3bc")]
+        [XProperty(SchemaKind.OperationKind, "", true, false)]
+        [PropertyMetadata(@"" +
+            @"<Text>" +
+          @"</Text>" +
+          @"<Summary>" +
+          @"</Summary>")
+        ]
         //X[(auto_gen_attribs_end)]XX
         [Description(@"" +
 @"")]

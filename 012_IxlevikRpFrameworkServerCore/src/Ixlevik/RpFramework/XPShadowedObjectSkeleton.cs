@@ -6,6 +6,8 @@ namespace Ixlevik.RpFramework
     using System.Collections;
     using System.Collections.ObjectModel;
     using Ixlevik.RpFramework.Server.Core;
+    using Ixlevik.RpFramework.Server.Marshaller.Binary;
+    using Ixlevik.RpFramework.Server.Marshaller.Binary.BinarySchema;   //sg!usings
     using Ixlevik.RpFramework.Metaschema;
 
     #endregion
@@ -20,7 +22,9 @@ namespace Ixlevik.RpFramework
      * This attribute was automatically generated. Do not change the values.
      * 73c2a7f4-3db4-9713-b17e-7e3653229d4d.
      */
+    [XInfo(XmiId = "73c2a7f4-3db4-9713-b17e-7e3653229d4d", Owner = "")]
     //X[(auto_gen_attribs_end)]XX
+    [XMetaclass(ms_name = "XPShadowedObject", ms_schemaKind = XProtocolSchemaKind.SkeletonKind)]
     [CLSCompliant(false)]
     //S[(ClassOrStructure)]
     abstract public class XPShadowedObjectSkeleton : XProtocolObject
@@ -86,6 +90,7 @@ namespace Ixlevik.RpFramework
          * This attribute was automatically generated. Do not change the values.
          * 8d93a49a-82cb-cdf9-b17e-7e3653229d4d.
          */
+        [XInfo(XmiId = "8d93a49a-82cb-cdf9-b17e-7e3653229d4d", Owner = "")]
         //X[(auto_gen_attribs_end)]XX
         public XPShadowedObjectSkeleton()
             : base()
@@ -103,6 +108,8 @@ namespace Ixlevik.RpFramework
          * This attribute was automatically generated. Do not change the values.
          * 8d93a49a-82cb-cdf9-b17e-7e3653229d4e.
          */
+        [XInfo(XmiId = "8d93a49a-82cb-cdf9-b17e-7e3653229d4e", Owner = "87a4a29f-b246-47bf-b17c-7e3653229d4d")]
+        [XProperty(SchemaKind.AttributeKind, "", true, false), XUpdate(XUpdateMode.Once), XAccess(XAccessMode.Read)]
         //X[(auto_gen_attribs_end)]XX
         public override SchemaNode schema
         //S[&PropOverride]

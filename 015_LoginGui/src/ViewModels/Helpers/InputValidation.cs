@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 
 namespace LoginGui.ViewModels.Helpers
 {
@@ -9,13 +8,6 @@ namespace LoginGui.ViewModels.Helpers
     /// </summary>
     internal static class InputValidation
     {
-        private static readonly Regex EmailPattern = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
-
-        public static bool IsValidEmail(string email)
-        {
-            return email != null && EmailPattern.IsMatch(email);
-        }
-
         /// <summary>
         /// A verification code from an authenticator app: digits only.
         /// </summary>
