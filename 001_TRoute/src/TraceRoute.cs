@@ -32,7 +32,22 @@ namespace TRoute
             byte[] buffer = Encoding.ASCII.GetBytes("aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa");
             PingReply reply = null;
 
-            reply = pingSender.Send(hostNameOrAddress, timeout, buffer, options);
+            try
+            {
+                reply = pingSender.Send(hostNameOrAddress, timeout, buffer, options);
+            }
+            catch (PingException)
+            {
+                return null;
+            }
+            catch (System.ArgumentException)
+            {
+                return null;
+            }
+            catch (SocketException)
+            {
+                return null;
+            }
             List<string> retList = new List<string>();
             if (reply.Status == IPStatus.Success)
             {
