@@ -48,7 +48,7 @@ namespace Ixlevik.PelleNor.GUI
         /// </summary>
         public void AddTask(Delegate func, params object[] param)
         {
-            _taskFactory.StartNew<object>((obj) => func.DynamicInvoke(param), _cancellationTokenSource.Token);
+            _taskFactory.StartNew<object>(() => func.DynamicInvoke(param), _cancellationTokenSource.Token);
         }
         #endregion
     }
