@@ -339,9 +339,9 @@ namespace Ixlevik.PelleNor.GUI.ViewModel
 
             if(!AuthSettings.Status)
             {
-                // Going through the setter here sends SetUserAuthSettings whenever the cached
-                // value was true.
-                IsUserAuthRequired = false;
+                // The field is set directly, so a failed read sends nothing to the server.
+                _isUserAuthRequired = false;
+                OnPropertyChanged("IsUserAuthRequired");
                 UserAuthControlEnable = false;
             }
             else
