@@ -28,18 +28,20 @@ namespace Ixlevik.Platform.Logger.Impl
         /// <returns></returns>
         public ILogChannel RegisterChannel(string i_channelId, string i_description)
         {
-            // The lookup and the Add take the lock separately, so two concurrent calls with a new
-            // id can both reach Add.
-            ILogChannel channelInfo = GetLogChannelById(i_channelId);
+            ILogChannel channelInfo;
 
-            //If there is no such channel exists in the repository, we will create a new one and register it.
-            if (channelInfo == null)
+            // The lookup and the Add are done under the same lock, so two concurrent calls with a
+            // new id cannot both reach Add.
+            lock (m_channelSync)
             {
-                // An existing channel is returned unchanged, even if a different description is
-                // passed.
-                channelInfo = new LogChannel(i_channelId, i_description);
-                lock (m_channelSync)
+                channelInfo = GetLogChannelById(i_channelId);
+
+                //If there is no such channel exists in the repository, we will create a new one and register it.
+                if (channelInfo == null)
                 {
+                    // An existing channel is returned unchanged, even if a different description is
+                    // passed.
+                    channelInfo = new LogChannel(i_channelId, i_description);
                     m_channels.Add(channelInfo, true);
                 }
             }
