@@ -111,6 +111,7 @@ namespace Ixlevik.RpFramework.Client
                 return;
             
             ctx.RemoveObject(m_objectId);
+            GC.SuppressFinalize(this);
 
             if (!m_disposed)
             {
