@@ -86,10 +86,27 @@ namespace Ixlevik.RpFramework.Client
 		private void AcceptCallback(IAsyncResult i_arg)
 		{
 			Socket handler = null;
-			// Signalled before EndAccept so the next accept is posted at once. An exception from
-			// EndAccept or the acceptor is not caught here.
-			m_accepted.Set();
-			handler = m_listener.EndAccept(i_arg);
+			// Signalled once EndAccept has returned, so the next accept is posted only after that.
+			// An exception from EndAccept or the acceptor is logged here.
+			try
+			{
+				handler = m_listener.EndAccept(i_arg);
+			}
+			catch (Exception e)
+			{
+				Log.Warning(e);
+			}
+			finally
+			{
+				m_accepted.Set();
+			}
+			if (handler == null)
+				return;
+			if (m_exitRequest)
+			{
+				handler.Close();
+				return;
+			}
 			try
 			{
 				handler.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, 1);
@@ -99,8 +116,15 @@ namespace Ixlevik.RpFramework.Client
 				Log.Warning("Attempt to set SocketOptionName.KeepAlive socket option failed");
 				Log.Warning(e);
 			}
-			TransactionContext ctx = new TransactionContext(handler);
-			m_acceptor(ctx);
+			try
+			{
+				TransactionContext ctx = new TransactionContext(handler);
+				m_acceptor(ctx);
+			}
+			catch (Exception e)
+			{
+				Log.Warning(e);
+			}
 		}
 	}
 }
