@@ -617,7 +617,7 @@ namespace Ixlevik.RpFramework.Client
             }
             set
             {
-                m_list[ i_index ] = (ClientObjectBase)value;
+                this[ i_index ] = (ClientObjectBase)value;
             }
         }
 
