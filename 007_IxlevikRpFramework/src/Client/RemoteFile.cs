@@ -65,7 +65,9 @@ namespace Ixlevik.RpFramework.Client
 		public RemoteFile(ITransactionContext i_context)
 		{
 			m_context = i_context;
+			// The own memory stream is kept open, so the received data can still be read.
 			m_stream = new MemoryStream();
+			m_ownStream = false;
 			BufferSize = kDefaultBufferSize;
 		}
 		public RemoteFile(ITransactionContext i_context, Stream i_stream)
