@@ -664,12 +664,14 @@ namespace Ixlevik.RpFramework.Client
          BindingFlags.Public | BindingFlags.Static);
 
       // Types whose static ms_serverInstantiate is true are created on the server at once: pending
-      // objects are flushed and the result is ignored here, then the object is fetched. Other
-      // types are marked new and sent on the next flush.
+      // objects are flushed, a flush error is passed to FlushErrorEvent or thrown, then the object
+      // is fetched. Other types are marked new and sent on the next flush.
       if (fi != null && (bool)fi.GetValue(null))
       {
         // Inline instantiation, always request new
-        FlushAll(CurrentRemoteCallTimeOut); // object must be created first
+        ClientException ex = FlushAll(CurrentRemoteCallTimeOut); // object must be created first
+        if (ex != null && !OnFushError(obj, ex))
+          throw ex;
         obj._Prefetch();
       }
       else
