@@ -46,23 +46,33 @@ namespace Ixlevik.RpFramework.Client
 		{
 			bool init = false;
 			ITransactionContext ans = null;
-			lock (m_contexts)
+			lock (m_createLock)
 			{
-				// The key is a plain concatenation with no separators, so distinct argument sets
-				// can collide, for example host "a1" with port 23 and host "a" with port 123.
-				string key = i_host + i_port.ToString() + i_user + i_password + i_name + i_application;
-				ans = (ITransactionContext)m_contexts[key];
-				init = ans == null;
-				// Only the entry is added under the lock. Init runs outside it, so a second caller
-				// can get the same context before Init has finished.
-				if (init)
-					m_contexts[key] = ans = new TransactionContext(true);
-			}
+				string key;
+				lock (m_contexts)
+				{
+					// The key is a plain concatenation with no separators, so distinct argument sets
+					// can collide, for example host "a1" with port 23 and host "a" with port 123.
+					key = i_host + i_port.ToString() + i_user + i_password + i_name + i_application;
+					ans = (ITransactionContext)m_contexts[key];
+					init = ans == null;
+					// The entry is added only after Init has completed, while creation is serialised,
+					// so no caller can get the context before Init has finished.
+					if (init)
+						ans = new TransactionContext(true);
+				}
 
-			if (init)
-				ans.Init(i_host, i_port, i_user, i_password, i_name, i_application);
-			else
-				((TransactionContext)ans).IncRefCount();
+				if (init)
+				{
+					ans.Init(i_host, i_port, i_user, i_password, i_name, i_application);
+					lock (m_contexts)
+					{
+						m_contexts[key] = ans;
+					}
+				}
+				else
+					((TransactionContext)ans).IncRefCount();
+			}
 
 			return ans;
 		}
@@ -93,6 +103,7 @@ namespace Ixlevik.RpFramework.Client
 		}
 
 		private Hashtable m_contexts = new Hashtable();
+		private readonly object m_createLock = new object();
 
 		protected static TransactionFactory ms_factory = null;
 		/// <summary>
