@@ -47,8 +47,11 @@ namespace Ixlevik.RpFramework.Client
 
     public override int GetHashCode()
     {
-      // The hash stays the base object hash and is not derived from the elements.
-      return base.GetHashCode();
+      // The hash is derived from the elements in order, matching Equals.
+      int hash = 17;
+      foreach (T element in this)
+        hash = unchecked(hash * 31 + (element == null ? 0 : element.GetHashCode()));
+      return hash;
     }
 
     public override bool Equals(object i_other)
