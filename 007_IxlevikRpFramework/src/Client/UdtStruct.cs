@@ -85,8 +85,28 @@ namespace Ixlevik.RpFramework.Client
 
     public override int GetHashCode()
     {
-      // The hash stays the base object hash and is not derived from the fields.
-      return base.GetHashCode();
+      // The hash is derived from the runtime type and the same fields that Equals compares.
+      Type _t = this.GetType();
+      int hash = _t.GetHashCode();
+
+      FieldInfo[] _fi = _t.GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+
+      foreach (FieldInfo _f in _fi)
+      {
+        object value = _f.GetValue(this);
+        if (value is Array)
+        {
+          foreach (object element in (Array)value)
+          {
+            hash = unchecked(hash * 31 + (element == null ? 0 : element.GetHashCode()));
+          }
+        }
+        else
+        {
+          hash = unchecked(hash * 31 + (value == null ? 0 : value.GetHashCode()));
+        }
+      }
+      return hash;
     }
 
     public object Clone()
