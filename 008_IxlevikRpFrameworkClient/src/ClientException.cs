@@ -147,7 +147,7 @@ namespace Ixlevik.RpFramework.Client
           i_additionalText);
         // Records where the exception was built, with file and line information, because an
         // exception that has not been thrown yet has no runtime stack trace.
-        exception.m_trace = new System.Diagnostics.StackTrace(exception, true)
+        exception.m_trace = new System.Diagnostics.StackTrace(true)
           .ToString();
         throw exception;
       }
