@@ -442,10 +442,10 @@ namespace Ixlevik.RpFramework.Client.MemMarshaller
 
             public IResponse WaitOne(int i_timeout)
             {
-                // The event is disposed after the first wait, so each waiter supports a single
-                // WaitOne.
-                m_event.WaitOne(i_timeout, false);
-                m_event.Dispose();
+                // The event is disposed after a first wait that is signalled, so each waiter
+                // supports a single WaitOne.
+                if (m_event.WaitOne(i_timeout, false))
+                    m_event.Dispose();
 
                 return null;
             }
@@ -877,6 +877,11 @@ namespace Ixlevik.RpFramework.Client.MemMarshaller
             catch (Exception e)
             {
                 Console.Error.WriteLine(e);
+                lock (m_lock)
+                {
+                    m_requests.Remove(i_response.RequestId);
+                }
+                request.Schedule(new Response(m_converter, request, new CommunicationException(e.Message)));
                 return;
             }
 
