@@ -80,8 +80,8 @@ namespace Ixlevik.RpFramework.Client.XmlMarshaller
             public void Write(IBinder i_factory, XmlWriter i_xmlWriter, RemoteObjectChange i_change)
             {
                i_xmlWriter.WriteStartElement(i_change.PropertyName);
-               // This writes the type name of the change object itself, not of the enum.
-               i_xmlWriter.WriteAttributeString("type", i_change.GetType().FullName);
+               // This writes the type name of the enum value being sent.
+               i_xmlWriter.WriteAttributeString("type", i_change.Value.GetType().FullName);
                // The "d" format sends the numeric value, for example 2 rather than the member
                // name. Enum.Parse on read accepts either form.
                i_xmlWriter.WriteString(((Enum)i_change.Value).ToString("d"));
@@ -440,9 +440,13 @@ namespace Ixlevik.RpFramework.Client.XmlMarshaller
                 i_xmlWriter.WriteAttributeString("type", "ListNode");
                 // Each element is written with its own runtime type name as both element name and
                 // type attribute. On reading, the element name is ignored and only the attributes
-                // are used. A null entry in the list would throw here.
+                // are used. A null entry in the list is skipped.
                 foreach (IRemoteObject t in list)
                 {
+                    if (t == null)
+                    {
+                        continue;
+                    }
                     string typeName = TypeTranslator.GetTypeName(t.GetType());
                     i_xmlWriter.WriteStartElement(typeName);
                     i_xmlWriter.WriteAttributeString("type", typeName);
