@@ -591,10 +591,10 @@ namespace Ixlevik.RpFramework.Client.XmlMarshaller
 				{
 					object obj = pi.GetValue(i_value, null);
 					Type ptype = pi.PropertyType; 
-					if (!typeof(IList).IsAssignableFrom(ptype))
+					if (obj != null && !typeof(IList).IsAssignableFrom(ptype))
 					{
 						// Uses the runtime type so derived values keep their concrete type name; a
-						// null non-list property value throws here.
+						// null non-list property value keeps its declared type.
 						ptype = obj.GetType();
 					}
 					ITranslator tr = m_translator.GetTranslator(ptype);
