@@ -120,8 +120,8 @@ namespace Ixlevik.RpFramework.Communication
             }
             else
             {
-                // The whole host string is used here; it holds no '|' on this path.
-                this.m_client = new TcpClient(host, port);
+                // The parsed server name is used here; no proxy was given on this path.
+                this.m_client = new TcpClient(serverHost, port);
                 this.m_client.Client.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.Debug, 1);
 
                 try
