@@ -159,6 +159,7 @@ namespace Ixlevik.RpFramework.Communication
 				// This wakes a blocked reader, which returns the remaining buffered data and then
 				// 0. Any later Write throws IOException.
 				m_writeEvent.Set();
+				m_spaceReleased.Set();
 			}
 		}
 
