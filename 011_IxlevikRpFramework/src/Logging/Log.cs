@@ -40,7 +40,7 @@ namespace Ixlevik.RpFramework.Logging
             }
             catch (Exception ex)
             {
-                CriticalError(ex.Message);
+                CriticalError("{0}", ex.Message);
             }
         }
 
@@ -665,7 +665,12 @@ namespace Ixlevik.RpFramework.Logging
         {
             // Matches both .log and .error files for this prefix, deleting oldest first until the
             // total falls under m_maxBackupsSize.
-            var files = Directory.GetFiles(m_logDirectory, m_logFileName + "*.log*");
+            string[] files;
+            try
+            {
+                files = Directory.GetFiles(m_logDirectory, m_logFileName + "*.log*");
+            }
+            catch { return; }
             SortedList m_fileDates = new SortedList();
             long totalSize = 0;
             foreach (var f in files)
