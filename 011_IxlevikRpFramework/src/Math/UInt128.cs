@@ -12,7 +12,7 @@ namespace Ixlevik.RpFramework.Math
         #region Variables
 
         /// <summary>
-        /// Sticky overflow flag: + and * can set it, and every operator ORs in the flags of its
+        /// Sticky overflow flag: +, - and * can set it, and every operator ORs in the flags of its
         /// operands. Compare, ==, Equals and GetHashCode ignore it, so two values that differ only
         /// in this flag are equal.
         /// </summary>
@@ -211,7 +211,9 @@ namespace Ixlevik.RpFramework.Math
 
         public static UInt128 operator -(UInt128 a, UInt128 b)
         {
-            return a + (-b);
+            UInt128 ret = a + (-b);
+            ret.m_overflow = a.m_overflow | b.m_overflow | (a < b);
+            return ret;
         }
 
         /// <summary>
@@ -244,6 +246,11 @@ namespace Ixlevik.RpFramework.Math
                     {
                         // We overflowed past our 16 bytes
                         ret.m_overflow = true;
+                    }
+
+                    for (int k = T.Length - i; k < Y.Length; k++)
+                    {
+                        ret.m_overflow |= Y[k] != 0;
                     }
                 }
             }
@@ -384,7 +391,7 @@ namespace Ixlevik.RpFramework.Math
             }
             else
             {
-                ulong carry = b.m_lo >> (64 - shift);
+                ulong carry = shift == 0 ? 0 : b.m_lo >> (64 - shift);
                 ret.m_lo = b.m_lo << shift;
                 ret.m_hi = (b.m_hi << shift) | carry;
             }
@@ -403,7 +410,7 @@ namespace Ixlevik.RpFramework.Math
             }
             else
             {
-                ulong carry = b.m_hi << (64 - shift);
+                ulong carry = shift == 0 ? 0 : b.m_hi << (64 - shift);
                 ret.m_lo = (b.m_lo >> shift) | carry;
                 ret.m_hi = b.m_hi >> shift;
             }
