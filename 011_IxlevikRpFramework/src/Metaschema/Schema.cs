@@ -197,8 +197,8 @@ namespace Ixlevik.RpFramework.Metaschema
         }
         /// <summary>
         /// Dotted path lookup. For example, "a.b.c" resolves "a" and "b" as nodes and then looks up
-        /// "c" in the last one. Null is returned as soon as an intermediate step is not a
-        /// SchemaNode.
+        /// "c" in the last one. Null is returned as soon as an intermediate step does not resolve
+        /// to a SchemaNode.
         /// </summary>
         public Schema GetMetaSchema(string i_path)
         {
@@ -213,6 +213,10 @@ namespace Ixlevik.RpFramework.Metaschema
                 if (temp is SchemaNode) //slAdr
                 {
                     node = (SchemaNode)temp;
+                }
+                else if (temp is SchemaSubnode && ms_schemaCache.ContainsKey(((SchemaSubnode)temp).NodeType))
+                {
+                    node = ms_schemaCache[((SchemaSubnode)temp).NodeType] as SchemaNode;
                 }
             }
 
