@@ -252,6 +252,9 @@ namespace Ixlevik.RpFramework.Metaschema
                 return true;
             }
 
+            if (value == null)
+                return true;
+
             Type type = value.GetType();
 
             if (value is IComparable)
@@ -378,7 +381,7 @@ namespace Ixlevik.RpFramework.Metaschema
             // The invariant culture keeps number formatting independent of the machine's locale.
             string strValue = Convert.ToString(value, CultureInfo.InvariantCulture);
 
-            Match match = Regex.Match(strValue, RegExpression);
+            Match match = Regex.Match(strValue, @"\A(?:" + RegExpression + @")\z");
             // The whole string must match. A match whose length equals the string's length can
             // only start at index 0. For example, pattern "\d+" rejects "12a".
             if (!match.Success || match.Length != strValue.Length)
