@@ -388,6 +388,7 @@ namespace Ixlevik.RpFramework.Server.Core
 					context.Channel.EmitOneEvent (ExecContext.ChangeEvent, eventArgs);
 					throw;
 				} finally {
+					context.ChannelWriteLock = false;
 					node.FullReleaseLock (context.Channel);
 					context.Flush ();
 				}
