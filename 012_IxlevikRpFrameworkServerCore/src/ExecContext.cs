@@ -117,10 +117,16 @@ namespace Ixlevik.RpFramework.Server.Core
             if (!this.m_disposed)
             {
                 this.m_disposed = true;
-                this.Flush();
-                Thread.SetData(ms_tslSlot, this.m_previous);
-                this.m_previous = null;
-                this.m_session = null;
+                try
+                {
+                    this.Flush();
+                }
+                finally
+                {
+                    Thread.SetData(ms_tslSlot, this.m_previous);
+                    this.m_previous = null;
+                    this.m_session = null;
+                }
             }
         }
 
