@@ -22,7 +22,7 @@ namespace Ixlevik.RpFramework.Server.Core
 		{
 			m_fileName = i_fileName;
 			m_deleteOnSent = i_deleteOnSent;
-			m_stream = new FileStream(i_fileName, System.IO.FileMode.Open);
+			m_stream = new FileStream(i_fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
 		}
 
 		public override long Length
