@@ -106,6 +106,8 @@ namespace Ixlevik.RpFramework.Server.Core
 				// A complex value is matched to its server type by the client type's full name;
 				// its public properties are copied by name onto the existing server object, or
 				// onto a new one.
+				if (i_data == null)
+					return null;
 				Type i_clientType = i_data.GetType();
 				PropertyInfo[] propList = i_clientType.GetProperties(BindingFlags.Instance | BindingFlags.Public);
 
