@@ -430,13 +430,19 @@ namespace Ixlevik.RpFramework
 				m_collect = i_collect;
 			}
 
+			internal Validator(bool i_collect, XProtocolObjectSkeleton.eValidateMode i_mode)
+				: this(i_collect)
+			{
+				m_mode = i_mode;
+			}
+
 			public bool Collect { get { return m_collect; } }
 			public ServerException[] Errors { get { return (ServerException[])m_errors.ToArray(typeof(ServerException)); } }
 		}
 
 		public override void _Validate(XProtocolObjectSkeleton.eValidateMode i_mode)
 		{
-			Validator validator = new Validator(false);			// Always throw on error
+			Validator validator = new Validator(false, i_mode);			// Always throw on error
 			Foreach(true, typeof(XProtocolObject), new ServerObjectBase.ForeachHandler(validator.OnForeach));
 		}
 
