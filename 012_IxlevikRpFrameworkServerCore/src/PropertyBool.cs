@@ -44,9 +44,10 @@ namespace Ixlevik.RpFramework.Server.Core
 						// The changing event fires while m_value still holds the old value, so
 						// handlers see the value before the change.
 						Container.RaiseValueChangingEvent(context, Name, m_value, value);
+						bool oldValue = m_value;
 						m_value = value;
 						context.AddChangedObject(Container);
-						Container.RaiseValueChangeEvent(context, Name, m_value, value);
+						Container.RaiseValueChangeEvent(context, Name, oldValue, value);
 						Container.SignalPropertyChanged(Name);
 					}
 				}
