@@ -55,11 +55,11 @@ namespace Ixlevik.RpFramework.Server.Core
                         if (!ctx.DisableEvents)
                             this.Metadata.Validate(value, false);
                         Container.RaiseValueChangingEvent(ctx, Name, m_value, value);
-                        Interlocked.Exchange(ref this.m_value, value);
+                        Double oldValue = Interlocked.Exchange(ref this.m_value, value);
                         ctx.AddChangedObject(Container);
-                        // The field already holds the new value, so both event arguments carry the
-                        // new value.
-                        Container.RaiseValueChangeEvent(ctx, Name, m_value, value);
+                        // The field already holds the new value, so the previous value is taken
+                        // from the exchange.
+                        Container.RaiseValueChangeEvent(ctx, Name, oldValue, value);
                         Container.SignalPropertyChanged(Name);
                     }
                 }
