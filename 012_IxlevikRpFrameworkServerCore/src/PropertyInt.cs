@@ -56,9 +56,9 @@ namespace Ixlevik.RpFramework.Server.Core
 						// Note: This changes behavior for all references of this callback
 						//       who do not lock the channel and then call the callback
 						//       (changing this is not trivial).
-						System.Threading.Interlocked.Exchange (ref m_value, value);
+						long oldValue = System.Threading.Interlocked.Exchange (ref m_value, value);
 						context.AddChangedObject ( Container );
-						Container.RaiseValueChangeEvent ( context, Name, m_value, value );
+						Container.RaiseValueChangeEvent ( context, Name, oldValue, value );
 
 						// Signal this property as changed
 						Container.SignalPropertyChanged (Name);
