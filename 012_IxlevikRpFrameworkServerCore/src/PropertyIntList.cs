@@ -56,8 +56,7 @@ namespace Ixlevik.RpFramework.Server.Core
             {
                 using (new Lock(Container.SyncRoot))
                 {
-                    // Unboxing throws if an entry is not a boxed Int64, for example an int added
-                    // through the IList Object members.
+                    // Entries are stored as boxed Int64; the IList Object members convert them.
                     return (Int64)m_list[index];
                 }
             }
@@ -90,9 +89,7 @@ namespace Ixlevik.RpFramework.Server.Core
                 {
                     ExecContext ctx = ExecContext.CurrentContext;
                     ctx.CheckWritePermission(Container);
-                    // Any object is accepted here, so later typed reads can fail on non-Int64
-                    // entries.
-                    m_list[index] = value;
+                    m_list[index] = Convert.ToInt64(value);
                     ctx.AddChangedObject(Container);
                     Container.SignalPropertyChanged(Name);
                 }
@@ -132,7 +129,7 @@ namespace Ixlevik.RpFramework.Server.Core
             {
                 ExecContext ctx = ExecContext.CurrentContext;
                 ctx.CheckWritePermission(Container);
-                m_list.Insert(index, value);
+                m_list.Insert(index, Convert.ToInt64(value));
                 ctx.AddChangedObject(Container);
                 Container.SignalPropertyChanged(Name);
             }
@@ -191,7 +188,7 @@ namespace Ixlevik.RpFramework.Server.Core
             {
                 ExecContext ctx = ExecContext.CurrentContext;
                 ctx.CheckWritePermission(Container);
-                m_list.Add(value);
+                m_list.Add(Convert.ToInt64(value));
                 ctx.AddChangedObject(Container);
                 Container.SignalPropertyChanged(Name);
                 // Taken inside the lock; Count re-enters it. A list of 5 gives back index 5 after
