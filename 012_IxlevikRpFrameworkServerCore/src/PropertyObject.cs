@@ -101,9 +101,9 @@ namespace Ixlevik.RpFramework.Server.Core
                         if (value != null)
                             value.AfterRefer(Container, this);
                         ctx.AddChangedObject(Container);
-                        // m_value already equals value here, so both old and new arguments carry
-                        // the new value.
-                        Container.RaiseValueChangeEvent(ctx, Name, m_value, value);
+                        // m_value already equals value here, so the saved oldValue carries
+                        // the replaced value.
+                        Container.RaiseValueChangeEvent(ctx, Name, oldValue, value);
                         Container.SignalPropertyChanged(Name);
                     }
                 }
