@@ -165,13 +165,14 @@ namespace Ixlevik.RpFramework.Server.Core
                   // old value.
                   Container.RaiseValueChangingEvent(context, Name, m_value, value);
 
+                  MVValueSequence oldValue = m_value;
                   m_value = value;
 
                   context.AddChangedObject(Container);
 
-                  // By this point m_value already holds the new value, so both old and new
-                  // arguments passed here are the new value.
-                  Container.RaiseValueChangeEvent(context, Name, m_value, value);
+                  // The previous value is kept in oldValue, so the old and new arguments passed
+                  // here differ.
+                  Container.RaiseValueChangeEvent(context, Name, oldValue, value);
 
                   Container.SignalPropertyChanged(Name);
                }
@@ -795,11 +796,12 @@ namespace Ixlevik.RpFramework.Server.Core
 
                   Container.RaiseValueChangingEvent(context, Name, m_value, value);
 
+                  Enum oldValue = m_value;
                   m_value = value;
 
                   context.AddChangedObject(Container);
 
-                  Container.RaiseValueChangeEvent(context, Name, m_value, value);
+                  Container.RaiseValueChangeEvent(context, Name, oldValue, value);
 
                   Container.SignalPropertyChanged(Name);
                }
