@@ -155,14 +155,14 @@ namespace Ixlevik.RpFramework.Server.Core
 
             // Zero or negative means all frames; a "..." line is appended only when the output is
             // truncated.
-            if (i_maxFrameCount <= 0)
+            if (i_maxFrameCount <= 0 || i_maxFrameCount > i_stackTrace.FrameCount)
                 i_maxFrameCount = i_stackTrace.FrameCount;
 
             string s = "";
             for (int iframe = 0; iframe < i_maxFrameCount; iframe++)
             {
-                // A max larger than FrameCount makes GetFrame return null, and the next line then
-                // throws.
+                // A max larger than FrameCount was reduced to FrameCount above, so GetFrame
+                // returns a frame here.
                 StackFrame frame = i_stackTrace.GetFrame(iframe);
 
                 string filename = frame.GetFileName();
