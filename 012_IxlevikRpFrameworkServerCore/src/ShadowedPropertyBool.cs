@@ -91,13 +91,14 @@ namespace Ixlevik.RpFramework.Server.Core
                             Container.RaiseValueChangingEvent(currentContext, Name, m_shadowValue, value);
 
                             // save the value in the shadow
+                            bool oldValue = m_shadowValue;
                             m_shadowValue = value;
                             // Records the container as changed in the current context once the new
                             // value is stored.
                             currentContext.AddChangedObject(Container);
 
                             // invoke OnValueChanged
-                            Container.RaiseValueChangeEvent(currentContext, Name, m_shadowValue, value);
+                            Container.RaiseValueChangeEvent(currentContext, Name, oldValue, value);
 
                             // invoke NotifyPropertyChanged
                             Container.SignalPropertyChanged(Name);
