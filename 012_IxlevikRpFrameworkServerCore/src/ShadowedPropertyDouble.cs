@@ -69,11 +69,12 @@ namespace Ixlevik.RpFramework.Server.Core
                             if (!ctx.DisableEvents)
                                 Metadata.Validate(value, false);
                             Container.RaiseValueChangingEvent(ctx, Name, m_shadowValue, value);
+                            double oldValue = m_shadowValue;
                             m_shadowValue = value;
                             ctx.AddChangedObject(Container);
-                            // The old value is already overwritten here, so both arguments carry
-                            // the new value.
-                            Container.RaiseValueChangeEvent(ctx, Name, m_shadowValue, value);
+                            // The old value is kept from before the write, so the event carries
+                            // both the previous and the new value.
+                            Container.RaiseValueChangeEvent(ctx, Name, oldValue, value);
                             Container.SignalPropertyChanged(Name);
                         }
                     }
