@@ -92,13 +92,14 @@ namespace Ixlevik.RpFramework.Server.Core
 
                             Container.RaiseValueChangingEvent(execContext, Name, m_shadowValue, value);
 
+                            Enum oldValue = m_shadowValue;
                             m_shadowValue = value;
 
                             execContext.AddChangedObject(Container);
                         
-                            // The shadow is already assigned here, so this event sees the new
-                            // value in both value arguments.
-                            Container.RaiseValueChangeEvent(execContext, Name, m_shadowValue, value);
+                            // The shadow is already assigned here, so this event receives the
+                            // previous shadow value saved before the assignment.
+                            Container.RaiseValueChangeEvent(execContext, Name, oldValue, value);
 
                             Container.SignalPropertyChanged(Name);
                         }
