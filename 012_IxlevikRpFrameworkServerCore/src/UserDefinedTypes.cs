@@ -42,7 +42,7 @@ namespace Ixlevik.RpFramework.Server.Core
                 propertyValue = wMemberInfo.GetValue(this, null);
 
                 // Get the C# type of the property value 
-                elementType = propertyValue.GetType();
+                elementType = propertyValue != null ? propertyValue.GetType() : wMemberInfo.PropertyType;
 
                 // Get the serializer for this type 
                 typeSerializer = i_context.serializer.GetTypeSerializer(elementType);
@@ -194,7 +194,7 @@ namespace Ixlevik.RpFramework.Server.Core
             {
                 // The type name comes from each item's runtime type, so a subclass of T is
                 // recorded. The serializer, however, is always the one chosen for T.
-                Type wType = wElement.GetType();
+                Type wType = wElement != null ? wElement.GetType() : ElementType;
                 string typeName = i_context.serializer.GetIxlevikTypeName(wType);
 
                 i_xmlWriter.WriteStartElement("item");
