@@ -339,6 +339,10 @@ public abstract class XPChannel : IDisposable, IWriteOwner
 	{
 			lock (m_dataLock)
 			{
+				if(m_disposed)
+				{
+					return false;
+				}
 				return m_registeredObjects.ContainsKey(i_obj.objectId);
 			}
 	}
