@@ -125,8 +125,12 @@ namespace Ixlevik.RpFramework.Server.Core
 		/// </summary>
 		public void Close ()
 		{
-			Dispose ();
-			if (SocketClosed != null) {
+			bool wasDisposed;
+			lock (m_dataLock) {
+				wasDisposed = m_disposed;
+				Dispose ();
+			}
+			if (!wasDisposed && SocketClosed != null) {
 				SocketClosed (this);
 			}
 		}
@@ -180,6 +184,9 @@ namespace Ixlevik.RpFramework.Server.Core
 							);
 				}
 			} catch (Exception e) {
+				if (m_disposed) {
+					return;
+				}
 				if (CommunicationError != null) {
 					CommunicationError (this, e);
 				}
