@@ -85,6 +85,7 @@ namespace Ixlevik.RpFramework.Server.Core
                                 value);
 
                             // update the value
+                            string oldValue = m_shadowValue;
                             m_shadowValue = value;
 
                             // Recorded after the shadow value is set, so the changed-event
@@ -95,7 +96,7 @@ namespace Ixlevik.RpFramework.Server.Core
                             Container.RaiseValueChangeEvent(
                                 ec,
                                 Name,
-                                m_shadowValue,
+                                oldValue,
                                 value);
 
                             // signal the change
