@@ -106,15 +106,20 @@ namespace LoginApi.Utils
 
         private class ServerCertificateValidator : IDisposable
         {
-            public ServerCertificateValidator()
+            private readonly string m_serverAuthority;
+
+            public ServerCertificateValidator(string serverAddress)
             {
+                m_serverAuthority = new Uri($"https://{serverAddress}").Authority;
                 ServicePointManager.ServerCertificateValidationCallback += Callback;
             }
 
             private bool Callback(object sender, X509Certificate certificate,
                 X509Chain chain, SslPolicyErrors sslPolicyErrors)
             {
-                return true;
+                // Certificate errors are bypassed only for the requests to the UM server.
+                return sslPolicyErrors == SslPolicyErrors.None
+                    || (sender is HttpWebRequest request && request.RequestUri.Authority == m_serverAuthority);
             }
 
             public void Dispose()
@@ -151,8 +156,8 @@ namespace LoginApi.Utils
                 return null;
             };
 
-            // Bypass invalid certificate errors
-            using (new ServerCertificateValidator())
+            // Bypass invalid certificate errors of the UM server
+            using (new ServerCertificateValidator(serverAddress))
             {
                 AuthRestApi.AuthPut($"https://{serverAddress}{uri}", payload, null, handler);
             }
