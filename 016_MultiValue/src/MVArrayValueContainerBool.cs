@@ -176,6 +176,11 @@ namespace MultiValue
             int fullStart;
             int fullPastEnd;
 
+            if (count == 0)
+            {
+                return 0;
+            }
+
             GetPieces(start, count, out startPiece, out startCount, out endPiece, out endCount, out fullStart, out fullPastEnd);
 
             const int kHadZero = 1;
@@ -711,7 +716,7 @@ namespace MultiValue
                 }
 
                 // shift data and set to store
-                uint mask = (canStore == 32) ? 0 : (uint)((1 << canStore) - 1);
+                uint mask = (canStore == 32) ? 0xFFFFFFFF : (uint)((1 << canStore) - 1);
                 uint leadData = ((piece >> bitStart) & mask);
                 data[idx] |= leadData << used;
 
