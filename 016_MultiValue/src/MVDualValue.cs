@@ -45,7 +45,7 @@ namespace MultiValue
         public MVValue Multiply(ulong other, int bits)
         {
             return new MVDualValue(
-                v1.Multiply(other, bits),
+                v1.Multiply(other, int.MaxValue),
                 v2.Multiply(other, int.MaxValue)
                 );
         }
@@ -53,8 +53,8 @@ namespace MultiValue
         public MVValue MultiplySame(MVValue other, int bits)
         {
             return new MVDualValue(
-                v1.MultiplySame(other, bits),
-                v2.MultiplySame(other, int.MaxValue)
+                v1.MultiplySame(((MVDualValue)other).v1, int.MaxValue),
+                v2.MultiplySame(((MVDualValue)other).v2, int.MaxValue)
                 );
         }
 
