@@ -182,9 +182,9 @@ public class MVFloat32 : MVValue, IComparable<MVValue>, IEquatable<MVValue>
   public uint GetStableHash()
   {
     // The raw IEEE bit pattern is the hash. GetBytes and ToUInt32 both use host byte order, so the
-    // pair cancels out on any host. 0.0f and -0.0f have different bits, so they hash differently
-    // even though Equals treats them as equal.
-    return BitConverter.ToUInt32(BitConverter.GetBytes(m_v), 0);
+    // pair cancels out on any host. -0.0f is hashed as 0.0f, so values that Equals treats as equal
+    // hash alike.
+    return BitConverter.ToUInt32(BitConverter.GetBytes(m_v == 0.0f ? 0.0f : m_v), 0);
   }
 
   /// <summary>
@@ -403,7 +403,7 @@ public class MVFloat32 : MVValue, IComparable<MVValue>, IEquatable<MVValue>
   /// <returns>new MVFloat32 as a negative number</returns>
   public MVValue Negate(int bits)
   {
-    // Negating 0.0f gives -0.0f. IsZero and Equals still see it as zero, but its stable hash and
+    // Negating 0.0f gives -0.0f. IsZero, Equals and the stable hash still see it as zero, but its
     // bytes differ.
     return new MVFloat32(-m_v);
   }
