@@ -117,12 +117,18 @@ namespace MultiValue
                         // innerCount / stepVal picks; with 12 inner values and step 3 the pattern
                         // repeats every 4 picks.
                         ulong innerChunkSize = innerCount / stepVal;
-                        // Fewer picks than one full period only need that many inner values.
-                        if (innerChunkSize > ctrIdx.GetCount())
+                        // Position of the first pick within the period that starts at the lowest
+                        // inner index.
+                        ulong offset = (startIdx % innerCount) / stepVal;
+                        // Picks that fit in the rest of the period only need that many inner values.
+                        if (offset + ctrIdx.GetCount() <= innerChunkSize)
+                        {
                             innerChunkSize = ctrIdx.GetCount();
+                            offset = 0;
+                        }
 
                         MVCounter innerEval = new MVCounter(
-                            new MVInt64(startIdx % innerCount),
+                            new MVInt64(startIdx % innerCount - offset * stepVal),
                             ctrIdx.GetStepValue(),
                             innerChunkSize,
                             true /*setIdConst*/,
@@ -131,11 +137,11 @@ namespace MultiValue
 
                         MVValueSequence innerValue = ExtractValues(meshSeq.GetInnerSequence(), innerEval);
 
-                        if (innerChunkSize == ctrIdx.GetCount())
+                        if (innerChunkSize == ctrIdx.GetCount() && offset == 0)
                             return innerValue;
                         // The one period that was extracted is repeated to reach the requested
-                        // count.
-                        return new MVMeshedSequence(innerValue, 1, ctrIdx.GetCount());
+                        // count, starting at the first pick.
+                        return new MVMeshedSequence(innerValue, 1, ctrIdx.GetCount() + offset).Limit(offset, ctrIdx.GetCount());
                     }
                 }
                 else if (stepVal != 0 && values is MVRandomNoDups)
