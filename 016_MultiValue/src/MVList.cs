@@ -564,6 +564,11 @@ namespace MultiValue
             while (listNum < numList)
             {
                 MVValueSequence l = m_list[listNum];
+                if (l.GetCount() == 0)
+                {
+                    listNum++;
+                    continue;
+                }
                 string currentId = l.GetId(remainingStart);
                 // The check across sequences compares the first id of each following sequence with
                 // the starting id; a different id ends the run exactly at the boundary.
@@ -696,6 +701,11 @@ namespace MultiValue
             while (listnum < l)
             {
                 MVValueSequence l2 = m_list[listnum];
+                if (l2.GetCount() == 0)
+                {
+                    listnum++;
+                    continue;
+                }
                 // count is cut to what this sequence holds from localstart, and the remainder
                 // carries to the next sequence.
                 ulong listlen = count;
@@ -751,6 +761,8 @@ namespace MultiValue
                 if (count == 0 || listnum == l - 1)
                     break;
                 MVValue endval = l2.GetValue(localstart + listlen - 1);
+                while (this.m_list[listnum + 1].GetCount() == 0)
+                    listnum++;
                 MVValue nextval = this.m_list[listnum + 1].GetValue(0);
                 endval = endval.XOR(nextval);
                 int endlowbit = endval.GetLowBit();
@@ -905,6 +917,8 @@ namespace MultiValue
             for (; i < l; ++i)
             {
                 MVValueSequence ls = m_list[i];
+                if (ls.GetCount() == 0)
+                    continue;
                 ulong c = count;
                 if (start2 + c > ls.GetCount())
                     c = ls.GetCount() - start2;
@@ -1027,6 +1041,8 @@ namespace MultiValue
                 tmpcount -= tmpstart;
 
                 // get the sorted index for this seq
+                if (tmpcount == 0)
+                    continue;
                 MVValueSequence curIndex = m_list[i].CreateSortedIndex(tmpstart, tmpcount);
 
                 // get the absolute low and max values for this seq
@@ -1166,6 +1182,8 @@ namespace MultiValue
                 tmpcount -= tmpstart;
 
                 // get the sorted index for this seq
+                if (tmpcount == 0)
+                    continue;
                 MVValueSequence ds;
                 MVValueSequence curIndex = m_list[i].CreateSortedIndexWithDupStatus(tmpstart, tmpcount, out ds);
 
