@@ -646,7 +646,7 @@ namespace MultiValue
       List<MVValueSequence> valSeqs = new List<MVValueSequence>(m_valSeqs.Length);
       List<MVValueFormatOptions> fmtOpts = new List<MVValueFormatOptions>(m_valSeqs.Length);
       bool changed = false;
-      bool usedOptions = false;
+      bool usedOptions = m_formatOptionsPieces != null;
 
       fmts.Add(m_formatPieces[0]);
       for (int i = 0; i < m_valSeqs.Length; ++i) {
@@ -688,8 +688,7 @@ namespace MultiValue
       if (!changed) {
         return this;
       } else {
-        // Options are kept only when some flattened inner sequence supplied them. Options that
-        // belonged to this instance alone are dropped when flattening occurs.
+        // Options are kept when this instance or some flattened inner sequence supplied them.
         return new MVStrFormat(fmts.ToArray(), usedOptions ? fmtOpts.ToArray() : null, valSeqs.ToArray(), m_fixedValue, m_cfg);
       }
     }
