@@ -149,7 +149,7 @@ namespace MultiValue
 		public MVValue Subtract( MVValue other, int bits )
 		{
 			MVString otherString = CastCompatible( other );
-			int resultSizeBytes = m_bytes.Length >= otherString.m_bytes.Length ? m_bytes.Length : otherString.m_bytes.Length;
+			int resultSizeBytes = ( m_bytes.Length >= otherString.m_bytes.Length ? m_bytes.Length : otherString.m_bytes.Length ) + 1;
 
 			byte[] result = new byte[ resultSizeBytes ];
 			uint j;
@@ -353,20 +353,14 @@ namespace MultiValue
 
 			// Look for the highest bit diff
 			int minSize = m_bytes.Length >= otherString.m_bytes.Length ? m_bytes.Length : otherString.m_bytes.Length;
-			// Scans from the highest byte down; for negative values each byte difference gives the
-			// opposite result.
+			// Scans from the highest byte down; both values share a sign here, so the byte order
+			// gives the value order.
 			for( int i = minSize - 1; i >= 0; i-- ) {
 				if( this[ i ] > otherString[ i ] ) {
-					if( m_negative == false ) {
-						return 1;
-					}
-					return -1;
+					return 1;
 				}
 				else if( this[ i ] < otherString[ i ] ) {
-					if( m_negative == false ) {
-						return -1;
-					}
-					return 1;
+					return -1;
 				}
 			}
 
@@ -415,6 +409,9 @@ namespace MultiValue
 
 		public bool IsZero()
 		{
+			if( m_negative ) {
+				return false;
+			}
 			for( int i = 0; i < m_bytes.Length; i++ ) {
 				if( m_bytes[ i ] != 0 ) {
 					return false;
@@ -444,17 +441,26 @@ namespace MultiValue
 		{
 			for( int i = 0; i < m_bytes.Length; i++ ) {
 				if( m_bytes[i] != 0 ) {
-					return ( ( m_bytes.Length - i - 1 ) >> 4 );
+					int b = 0;
+					while( ( ( m_bytes[ i ] >> b ) & 1 ) == 0 ) {
+						b++;
+					}
+					return i * 8 + b;
 				}
 			}
-			return int.MaxValue;
+			// A negative value's lowest set bit is then the first bit of its fill.
+			return m_negative ? m_bytes.Length * 8 : int.MaxValue;
 		}
 
 		public int GetHighBit()
 		{
 			for( int i = m_bytes.Length - 1; i >= 0; i-- ) {
 				if( m_bytes[ i ] != 0 ) {
-					return ( ( m_bytes.Length - i - 1 ) >> 4 );
+					int b = 7;
+					while( ( ( m_bytes[ i ] >> b ) & 1 ) == 0 ) {
+						b--;
+					}
+					return i * 8 + b;
 				}
 			}
 			return -1;
@@ -477,8 +483,8 @@ namespace MultiValue
 
 		public MVValue Negate( int bits )
 		{
-			// Only the sign changes; the bytes are passed on unchanged.
-			return new MVString( m_bytes, !m_negative );
+			// Two's complement: invert every byte and the sign, then add one.
+			return Invert( bits ).Add( GetOne(), bits );
 		}
 
 		public MVValue Invert( int bits )
