@@ -58,9 +58,9 @@ namespace MultiValue
         public MVValue MultiplySame(MVValue other, int bits)
         {
             return new MVTripleValue(
-                v1.MultiplySame(other, int.MaxValue),
-                v2.MultiplySame(other, int.MaxValue),
-                v3.MultiplySame(other, int.MaxValue)
+                v1.MultiplySame(((MVTripleValue)other).v1, int.MaxValue),
+                v2.MultiplySame(((MVTripleValue)other).v2, int.MaxValue),
+                v3.MultiplySame(((MVTripleValue)other).v3, int.MaxValue)
                 );
         }
 
