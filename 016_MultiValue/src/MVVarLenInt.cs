@@ -44,7 +44,7 @@ namespace MultiValue
 
 		public MVValue MultiplySame(MVValue other, int bits)
 		{
-			return new MVVarLenInt(m_v.MultiplySame(other, bits), m_numBits);
+			return new MVVarLenInt(m_v.MultiplySame(((MVVarLenInt)other).m_v, bits), m_numBits);
 		}
 
 		public bool SupportsDivision()
