@@ -269,9 +269,10 @@ namespace MultiValue.XmlInternals
                 {
                     if (m_xr.NodeType == XmlNodeType.Element)
                     {
-                        // The first call finishes the element just read into; the second finishes
-                        // the child that contained it, leaving the reader just past that child.
-                        ReadForEnd();
+                        // The first call finishes the element just read into (an empty element needs
+                        // no finishing); the second finishes the child that contained it, leaving the
+                        // reader on that child's end.
+                        if (!m_xr.IsEmptyElement) { ReadForEnd(); }
                         ReadForEnd();
 
                         m_didRead = false;
