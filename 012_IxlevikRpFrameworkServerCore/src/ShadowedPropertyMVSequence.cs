@@ -104,13 +104,12 @@ namespace Ixlevik.RpFramework.Server.Core
                             // the old value.
                             Container.RaiseValueChangingEvent(execContext, Name, m_shadowValue, value);
 
+                            MVValueSequence oldValue = m_shadowValue;
                             m_shadowValue = value;
 
                             execContext.AddChangedObject(Container);
 
-                            // By now m_shadowValue already equals value, so both value arguments
-                            // of this event are the new sequence.
-                            Container.RaiseValueChangeEvent(execContext, Name, m_shadowValue, value);
+                            Container.RaiseValueChangeEvent(execContext, Name, oldValue, value);
 
                             Container.SignalPropertyChanged(Name);
                         }

@@ -80,9 +80,7 @@ namespace Ixlevik.RpFramework.Server.Core
                             if (value != null)
                                 value.AfterRefer(Container, this);
                             ctx.AddChangedObject(Container);
-                            // As in the other setters, both value arguments are the new value
-                            // here.
-                            Container.RaiseValueChangeEvent(ctx, Name, m_shadowValue, value);
+                            Container.RaiseValueChangeEvent(ctx, Name, oldValue, value);
                             Container.SignalPropertyChanged(Name);
                         }
                     }
