@@ -82,9 +82,7 @@ namespace Ixlevik.RpFramework.Server.Core
                 {
                     ExecContext ec = ExecContext.CurrentContext;
                     ec.CheckWritePermission(Container);
-                    // This untyped setter stores any object, so a later read through the double
-                    // indexer throws InvalidCastException if a non-double was stored here.
-                    m_list[index] = value;
+                    m_list[index] = Convert.ToDouble(value);
                     ec.AddChangedObject(Container);
                     Container.SignalPropertyChanged(this.Name);
                 }
@@ -121,7 +119,7 @@ namespace Ixlevik.RpFramework.Server.Core
             {
                 ExecContext ec = ExecContext.CurrentContext;
                 ec.CheckWritePermission(Container);
-                m_list.Insert(index, value);
+                m_list.Insert(index, Convert.ToDouble(value));
                 ec.AddChangedObject(Container);
                 Container.SignalPropertyChanged(this.Name);
             }
@@ -179,7 +177,7 @@ namespace Ixlevik.RpFramework.Server.Core
             {
                 ExecContext ec = ExecContext.CurrentContext;
                 ec.CheckWritePermission(this.Container);
-                this.m_list.Add(value);
+                this.m_list.Add(Convert.ToDouble(value));
                 ec.AddChangedObject(this.Container);
                 Container.SignalPropertyChanged(this.Name);
                 // Computed inside the lock, so the returned index is the slot just appended and no

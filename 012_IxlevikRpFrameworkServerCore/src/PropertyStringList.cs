@@ -90,8 +90,6 @@ namespace Ixlevik.RpFramework.Server.Core
             {
                 using (new Lock(Container.SyncRoot))
                 {
-                    // The cast throws InvalidCastException if a non-string entered through the
-                    // IList Object members.
                     return (String)m_list[index];
                 }
             }
@@ -128,9 +126,7 @@ namespace Ixlevik.RpFramework.Server.Core
                 {
                     ExecContext ctx = ExecContext.CurrentContext;
                     ctx.CheckWritePermission(Container);
-                    // Accepts any object, unlike the typed indexer, so non-strings can end up in
-                    // the list.
-                    m_list[index] = value;
+                    m_list[index] = (String)value;
                     ctx.AddChangedObject(Container);
                     Container.SignalPropertyChanged(Name);
                 }
@@ -170,9 +166,7 @@ namespace Ixlevik.RpFramework.Server.Core
             {
                 ExecContext ctx = ExecContext.CurrentContext;
                 ctx.CheckWritePermission(Container);
-                // The untyped insert accepts any object, which makes the typed string indexer
-                // throw on a later read.
-                m_list.Insert(index, value);
+                m_list.Insert(index, (String)value);
                 ctx.AddChangedObject(Container);
                 Container.SignalPropertyChanged(Name);
             }
@@ -233,7 +227,7 @@ namespace Ixlevik.RpFramework.Server.Core
             {
                 ExecContext ctx = ExecContext.CurrentContext;
                 ctx.CheckWritePermission(Container);
-                m_list.Add(value);
+                m_list.Add((String)value);
                 ctx.AddChangedObject(Container);
                 Container.SignalPropertyChanged(Name);
                 // Computed inside the lock so no other writer can shift the count; Count re-enters
