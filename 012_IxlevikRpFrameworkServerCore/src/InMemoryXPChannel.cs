@@ -159,6 +159,7 @@ public class InMemoryXPChannel : XPChannel, ISrvMarshaller
 		}
 		finally
 		{
+			ctx.ChannelWriteLock = false;
 			// Always releases the object lock held by this channel and flushes, whether or not the
 			// update succeeded.
 			obj.FullReleaseLock(ctx.Channel);

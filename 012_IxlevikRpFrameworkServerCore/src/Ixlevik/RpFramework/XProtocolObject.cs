@@ -149,6 +149,7 @@ namespace Ixlevik.RpFramework
 			}
 			finally
 			{
+				context.ChannelWriteLock = false;
 				FullReleaseLock(context.Channel);
 				context.Flush();
 			}
