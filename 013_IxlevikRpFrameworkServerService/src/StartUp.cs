@@ -55,7 +55,7 @@ namespace Ixlevik.RpFramework.Server.Service
                 }
                 catch (Exception e)
                 {
-                    Log.Error(e.Message);
+                    Log.Error("{0}", e.Message);
                 }
             }
 
