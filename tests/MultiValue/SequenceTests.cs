@@ -79,6 +79,9 @@ namespace Tests.MultiValue
             Assert.Equal("0 0 1 0 1", Show(dup));
             new MVMeshedSequence(MVMeshedSequence.AddOTOMesh(Counter(1, 1, 2), 3), 2, 6).CreateSortedIndexWithDupStatus(0, 6, out dup);
             Assert.Equal("0 1 1 1 0 1", Show(dup));
+            // Picks with a step that divides the inner count wrap around the inner sequence.
+            MVValueSequence picks = new MVCounter(new MVInt64(4), new MVInt64(3), 6, "", new MVConfig(MVValueFormat.kDecimal, 64));
+            Assert.Equal("104 107 110 101 104 107", Show(new MVMeshedSequence(Counter(100, 1, 12), 1, 48).ExtractValues(picks)));
         }
 
         [Fact]

@@ -36,6 +36,8 @@ namespace Tests.MultiValue
             Assert.Equal(25UL, a.Divide(b));
             Assert.Equal(new MVInt32(500), a.Multiply(2, 32));
             Assert.True(b.LessThan(a));
+            // A string value negates in two's complement: "B" plus minus one is "A".
+            Assert.Equal(new MVString("A"), new MVString("B").Add(new MVString("\u0001").Negate(32), 32));
             // 128-bit division by a divisor of 2^64 or more.
             Assert.Equal(1UL, MVValueParse.ParseValue("ffff::").Divide(MVValueParse.ParseValue("8000::1")));
             Assert.Equal(new uint128(0, 0x8742e04d485e338f), new uint128(0x1ac5, 0x9b5d4adedd078063) % new uint128(2, 0x160f702c76e37384));

@@ -71,6 +71,23 @@ namespace Tests.RpFramework
         }
 
         [Fact]
+        public void ClosingAFullChunkStreamEndsTheWaitingWriter()
+        {
+            PushPullMemoryStream stream = new ChunkReader(Stream.Null, null).GetOrCreateInputStream(1, true);
+            Exception error = null;
+            Thread writer = new Thread(() =>
+            {
+                try { stream.Write(new byte[20000], 0, 20000); }
+                catch (Exception e) { error = e; }
+            }) { IsBackground = true };
+            writer.Start();
+            Thread.Sleep(200);
+            stream.Close();
+            Assert.True(writer.Join(5000));
+            Assert.IsType<IOException>(error);
+        }
+
+        [Fact]
         public void RpfConvertHexBothWays()
         {
             byte[] bytes = { 0x00, 0xAB, 0x7F, 0x10 };

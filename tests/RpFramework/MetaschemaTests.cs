@@ -20,6 +20,11 @@ namespace Tests.RpFramework
         public MVValueSequence Values { get; set; }
     }
 
+    public class MetaschemaOuter
+    {
+        public MetaschemaSample Child { get; set; }
+    }
+
     public class MetaschemaTests
     {
         [Fact]
@@ -67,6 +72,9 @@ namespace Tests.RpFramework
             Assert.Equal(Schema.eType.kMVSequence, node.FindProperty("Values").SchemaType);
             Assert.NotEqual("", node.GetValidationError("Count", 0L));
             Assert.Equal("", node.GetValidationError("Count", 1L));
+            // A dotted path is validated by the node of the property's type.
+            var outer = new SchemaNode(typeof(MetaschemaOuter), PropertyMetadata.GetPropertiesMetadata(typeof(MetaschemaOuter)));
+            Assert.Equal("Value 11 for MetaschemaSample Count is greater than maximal value 10", outer.GetValidationError("Child.Count", 11L));
 
             // The choice names pass; numbers outside the range are reported.
             string errors = Verifier.VerifyMultipleChoicesAndIntegerRanges(node.FindProperty("Pick"), "one; 5; 0x10-20", 0, 15);

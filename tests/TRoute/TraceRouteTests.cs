@@ -15,7 +15,8 @@ namespace Tests.TRoute
             try
             {
                 Directory.SetCurrentDirectory(dir);
-                File.WriteAllLines("-traceroute", new[] { "127.0.0.1", "localhost" });
+                // A name that does not resolve is skipped.
+                File.WriteAllLines("-traceroute", new[] { "127.0.0.1", "nonexistent.invalid", "localhost" });
                 string trace = new TraceRoute().DoWork();
                 Assert.Equal("127.0.0.1\n127.0.0.1\n", trace.Replace("::1", "127.0.0.1"));
                 Assert.False(File.Exists("-traceroute"));
