@@ -9,8 +9,8 @@ namespace LoginApi.DataStructures
         public ILoginInfo LoginInfo { get; private set; }
         public ApiUserInfo ApiUserInfo { get; private set; }
 
-        public PeriodicLoginChecker(ILoginInfo loginInfo, int seconds)
-            : base(seconds)
+        public PeriodicLoginChecker(ILoginInfo loginInfo, int milliseconds)
+            : base(milliseconds)
         {
             LoginInfo = loginInfo;
         }

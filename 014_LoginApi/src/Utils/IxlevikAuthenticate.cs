@@ -10,8 +10,8 @@ namespace LoginApi.Utils
     public class IxlevikAuthenticate
     {
         /// <summary>
-        /// 4 * 3600 = 14400 seconds between checks; line 38 converts this to 14,400,000 ms for the
-        /// timer.
+        /// 4 * 3600 = 14400 seconds between checks; StartPeriodicLoginCheck converts this to
+        /// 14,400,000 ms for the timer.
         /// </summary>
         const int intervalCheckSeconds = 4 * 3600; //check every 4 hours
         static PeriodicLoginChecker LoginChecker;
