@@ -214,9 +214,9 @@ namespace Ixlevik.RpFramework.Metaschema
                 {
                     node = (SchemaNode)temp;
                 }
-                else if (temp is SchemaSubnode && ms_schemaCache.ContainsKey(((SchemaSubnode)temp).NodeType))
+                else if (temp is SchemaSubnode)
                 {
-                    node = ms_schemaCache[((SchemaSubnode)temp).NodeType] as SchemaNode;
+                    node = GetMetaSchemaNode(((SchemaSubnode)temp).NodeType);
                 }
             }
 
