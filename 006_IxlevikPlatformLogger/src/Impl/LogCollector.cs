@@ -16,12 +16,13 @@ namespace Ixlevik.Platform.Logger.Impl
             string i_channel)
         {
             // Messages for loggers without a registered receiver are dropped.
-            if (!LogConfig.LogMessageReceivers.ContainsKey(i_logger))
+            LogMessagesReceiver receiver;
+            if (!LogConfig.LogMessageReceivers.TryGetValue(i_logger, out receiver))
             {
                 return;
             }
 
-            LogConfig.LogMessageReceivers[i_logger].
+            receiver.
                 RaiseLogMessageEvent(i_level, i_message, i_date, i_threadId, i_threadName, i_channel);
         }
     }

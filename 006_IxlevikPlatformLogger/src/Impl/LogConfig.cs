@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Ixlevik.Platform.Logger.Interfaces;
@@ -42,11 +43,11 @@ namespace Ixlevik.Platform.Logger.Impl
 
 
         /// <summary>
-        /// Keyed by logger id, so only one receiver can exist per logger; the dictionary is not
-        /// locked.
+        /// Keyed by logger id, so only one receiver can exist per logger; concurrent, as logging
+        /// threads read it while receivers are registered and unregistered.
         /// </summary>
         public static IDictionary<string, LogMessagesReceiver> LogMessageReceivers =
-            new Dictionary<string, LogMessagesReceiver>();
+            new ConcurrentDictionary<string, LogMessagesReceiver>();
 
         #endregion
 
@@ -105,7 +106,7 @@ namespace Ixlevik.Platform.Logger.Impl
         {
             var newReceiver = new LogMessagesReceiver(i_loggerId, i_loggingLevel, propagateLogLevel);
 
-            // Dictionary.Add throws if a receiver is already registered for this logger id.
+            // Add throws if a receiver is already registered for this logger id.
             LogMessageReceivers.Add(i_loggerId, newReceiver);
             
             return newReceiver;
