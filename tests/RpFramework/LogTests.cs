@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using Ixlevik.RpFramework.Logging;
 using Xunit;
 
@@ -31,6 +34,28 @@ namespace Tests.RpFramework
             Assert.Contains("note from the test", text);
             Assert.DoesNotContain("debug line", text);
             Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void SyslogGetsEachLineAsAnRfc5424Message()
+        {
+            using (UdpClient receiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                receiver.Client.ReceiveTimeout = 10000;
+                Log.ConnectSysLog("127.0.0.1", ((IPEndPoint)receiver.Client.LocalEndPoint).Port);
+                try
+                {
+                    Log.Warning("to the syslog server");
+                    IPEndPoint from = null;
+                    string message = Encoding.UTF8.GetString(receiver.Receive(ref from));
+                    // The structured data is one element: its SD-ID, then the event id parameter.
+                    Assert.Matches(@"^<\d+>1 \S+ \S+ \S+ \S+ - \[[^\s=\]""]+@\d+ eventID=""[^""]*""\] : to the syslog server$", message);
+                }
+                finally
+                {
+                    SyslogClient.Instance.Close();
+                }
+            }
         }
 
         private static void WriteLines()

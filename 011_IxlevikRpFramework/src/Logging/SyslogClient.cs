@@ -422,8 +422,10 @@ namespace Ixlevik.RpFramework.Logging
                         eventId = s.ToString();
                     }
 
-                    // compose syslog message
-                    string m = string.Format("<{0}>1 {1} {2} {3} {4} {5} [eventID=\"{6}\"] : {7}",
+                    // compose syslog message; the structured-data element needs an SD-ID of the
+                    // form name@enterprise-number (RFC 5424 6.3.2), 32473 being the number set
+                    // aside for examples (RFC 5612)
+                    string m = string.Format("<{0}>1 {1} {2} {3} {4} {5} [event@32473 eventID=\"{6}\"] : {7}",
                         GetPrival(f, s), // the priority
                         GetTimestamp(t), // times
                         GetHostname(),  // hostname
