@@ -129,7 +129,6 @@ namespace Ixlevik.RpFramework.Threading
 							}
 							finally
 							{
-								signal = false;
 								Monitor.Enter(m_pool.m_lock);
 								m_pool.m_waitingThreads--;
 							}
