@@ -286,10 +286,7 @@ namespace Ixlevik.RpFramework.Server.Core {
         public void Serialize(SerializationContext i_context, XmlTextWriter i_xmlWriter, object i_value)
         {
             MultiValue.MVValueSequence seq = (MultiValue.MVValueSequence)i_value;
-            // String-format sequences write nothing. On reading, an element with no children gives
-            // back the default empty string array.
-            if (seq.GetConfig().format != MultiValue.MVValueFormat.kString)
-                MultiValue.MVXml.GenerateXml(i_xmlWriter, (MultiValue.MVValueSequence)i_value);
+            MultiValue.MVXml.GenerateXml(i_xmlWriter, seq);
         }
     }
 

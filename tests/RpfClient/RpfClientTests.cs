@@ -5,6 +5,7 @@ using System.Threading;
 using Ixlevik.RpFramework.Client;
 using Ixlevik.RpFramework.Metaschema;
 using Ixlevik.RpFramework.Server.Core;
+using MultiValue;
 using Xunit;
 using Assert = Xunit.Assert;
 using Log = Ixlevik.RpFramework.Logging.Log;
@@ -15,13 +16,15 @@ using XProtocolObject = Ixlevik.RpFramework.stubs.XProtocolObject;
 
 namespace Tests.RpfClient
 {
-    /// <summary>A server object of the tests' own plug-in, with two properties.</summary>
+    /// <summary>A server object of the tests' own plug-in, with three properties.</summary>
     public class Note : Ixlevik.RpFramework.XProtocolObject
     {
         private string m_text = "";
         private long m_count;
+        private MVValueSequence m_tags = new MVArray(new MVString("none"), "", new MVConfig(MVValueFormat.kString, 32));
         [SerializableProperty] public string Text { get { return m_text; } set { m_text = value; } }
         [SerializableProperty] public long Count { get { return m_count; } set { m_count = value; } }
+        [SerializableProperty] public MVValueSequence Tags { get { return m_tags; } set { m_tags = value; } }
         public static new PackageManager.ClassInfo _classInfo
         {
             get { return new PackageManager.ClassInfo(Ixlevik.RpFramework.XProtocolObjectSkeleton._classInfo, typeof(Note), 1, false, new ArrayList(), ""); }
@@ -196,6 +199,16 @@ namespace Tests.RpfClient
                 note._PropertyIntGet("Count", ref count);
                 Assert.Equal("changed", text);
                 Assert.Equal(42, count);
+
+                // The managed data keeps a sequence of strings.
+                onServer.Tags = new MVArray(new MVValue[] { new MVString("red"), new MVString("blue") }, "colours", new MVConfig(MVValueFormat.kString, 32));
+                string xml = null;
+                note._GetXml(XProtocolObject.eSerializationDepth.kDeep, false, ref xml);
+                XProtocolObject copy = null;
+                context.XPServerRemote.CreateObject(typeof(ServerNote).FullName, "1", ref copy);
+                copy._SetXml(xml, true);
+                MVValueSequence tags = ((ServerNote)ServerObjectBroker.GetObject(copy._ObjectId)).Tags;
+                Assert.Equal("red blue", tags.GetValue(0) + " " + tags.GetValue(1));
             }
             finally
             {
