@@ -289,6 +289,9 @@ namespace MultiValue
 
             int topSeqIdx = m_seqs.Length - 1;
             MVValueSequence topSeq = m_seqs[topSeqIdx];
+            // A nest of one sequence holds that sequence's values, with nothing above to add.
+            if (topSeqIdx == 0)
+                return isBefore ? topSeq.GetCountBeforeValueRange(start, low, high) : topSeq.GetCountInValueRange(start, low, high);
             MVValueSequenceEnumerator[] innerEnums = new MVValueSequenceEnumerator[topSeqIdx];
             UInt64 topSeqCountLeft;
             MVValue[] aboveValues;

@@ -491,7 +491,7 @@ public class MVRandomNoDups : MVValueSequence
                     val = nm;
             }
 
-            if (rangeCount == 0) rangeCount = new uint128(2147483648UL, 0UL);
+            if (rangeCount == 0) rangeCount = new uint128(9223372036854775808UL, 0UL);
             else rangeCount >>= 1;
             if (rangeCount <= val) return val;
             keys_for_valid_iter -= 7;

@@ -20,12 +20,12 @@ namespace Tests.MultiValue
         }
 
         // The values (decimal) and, where asked, the ids of a sequence, in order.
-        internal static string Show(MVValueSequence seq, bool ids = false)
+        internal static string Show(MVValueSequence seq, bool ids = false, MVValueFormat format = MVValueFormat.kDecimal)
         {
             List<string> items = new List<string>();
             MVValueSequenceEnumerator e = seq.GetSubsetEnumerator(0, seq.GetCount());
             while (e.MoveNext())
-                items.Add(e.Current.Format(MVValueFormat.kDecimal) + (ids ? "/" + e.TrafficId : ""));
+                items.Add(e.Current.Format(format) + (ids ? "/" + e.TrafficId : ""));
             return string.Join(" ", items);
         }
 
@@ -93,6 +93,9 @@ namespace Tests.MultiValue
             lb.Add(Counter(1, 1, 2, "x"));
             lb.Add(Counter(3, 1, 1, "y"));
             Assert.Equal(3UL, new MVNest(new[] { lb.Get(), Counter(10, 10, 2) }, 0).GetCountBeforeNextId(1));
+            MVNest single = new MVNest(new[] { Counter(0, 1, 8) });
+            Assert.Equal(3UL, single.GetCountBeforeValueRange(0, new MVInt32(3), new MVInt32(5)));
+            Assert.Equal(3UL, single.GetCountInValueRange(3, new MVInt32(3), new MVInt32(5)));
         }
 
         [Fact]
@@ -155,6 +158,9 @@ namespace Tests.MultiValue
             Assert.Equal(string.Join(" ", new ulong[] { 2, 3, 4 }.OrderBy(r.GetValue)), Show(r.CreateSortedIndex(2, 3)));
             MVRandomNoDups v6 = new MVRandomNoDups(MVValueParse.ParseValue("::10"), MVValueParse.ParseValue("::1f"), null, 7, 16, "r", new MVConfig(MVValueFormat.kIPv6, 128));
             Assert.Equal(Show(v6).Split(' ').Reverse(), Show(v6.ReverseOrder()).Split(' '));
+            // Over the whole 128-bit space, the chunked values match the values picked one by one.
+            MVRandomNoDups all6 = new MVRandomNoDups(MVValueParse.ParseValue("::"), MVValueParse.ParseValue("ffff:ffff:ffff:ffff:ffff:ffff:ffff:ffff"), null, 7, 4, "r", new MVConfig(MVValueFormat.kIPv6, 128));
+            Assert.Equal(string.Join(" ", new ulong[] { 0, 1, 2, 3 }.Select(i => all6.GetValue(i).Format(MVValueFormat.kIPv6))), Show(all6, format: MVValueFormat.kIPv6));
         }
 
         [Fact]

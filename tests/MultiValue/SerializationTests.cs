@@ -37,6 +37,7 @@ namespace Tests.MultiValue
             Assert.Equal("10.0.0.1 10.0.0.1 10.0.0.2 10.0.0.2", string.Join(" ", new ulong[] { 0, 1, 2, 3 }.Select(i => seq.GetValue(i).Format(MVValueFormat.kIPv4))));
             Assert.Equal("L", seq.GetId(3));
             Assert.Equal("5 6 9", Show(MVXml.ParseLegacyMultiValue("<list><value>5</value><value>6</value><value>9</value></list>", "L")));
+            Assert.Equal(0UL, MVXml.ParseLegacyMultiValue("<list></list>", "L").GetCount());
         }
 
         [Fact]

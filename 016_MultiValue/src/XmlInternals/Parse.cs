@@ -447,7 +447,8 @@ namespace MultiValue.XmlInternals
 
 		/// <summary>
 		/// The first value child fixes the format for every later value in the list. If both value
-		/// and sequence children occur, the values win and the sequences are dropped.
+		/// and sequence children occur, the values win and the sequences are dropped; with neither,
+		/// the list is empty.
 		/// </summary>
 		static MVValueSequence ParseLegacyList(StreamingNode n, string id)
 		{
@@ -476,7 +477,7 @@ namespace MultiValue.XmlInternals
 				}
 			}
 
-			return arr != null ? arr.Get() : list.Get();
+			return arr != null ? arr.Get() : (list ?? new MVListBuilder()).Get();
 		}
 
 		public static MVValue ParseValue(string val)
