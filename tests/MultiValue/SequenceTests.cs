@@ -19,7 +19,7 @@ namespace Tests.MultiValue
             return new MVArray(values.Select(v => (MVValue)new MVInt32(v)).ToArray(), id, Dec32);
         }
 
-        // The values (decimal) and, where asked, the ids of a sequence, in order.
+        // The values (in decimal, or the format asked for) and, where asked, the ids of a sequence, in order.
         internal static string Show(MVValueSequence seq, bool ids = false, MVValueFormat format = MVValueFormat.kDecimal)
         {
             List<string> items = new List<string>();
